@@ -1,0 +1,40 @@
+using System;
+
+namespace MelviRix.Device.CAN
+{
+    /// <summary>
+    /// These integer values are written into the setting file, so renumbering changes the files
+    /// produced.
+    /// </summary>
+    public enum CANFrameFormat
+    {
+        STD = 0,
+        XTD = 1
+    }
+
+    public enum CANValueType
+    {
+        Unsigned = 0,
+        Signed = 1,
+        Float = 2,
+        Double = 3,
+    }
+
+    public enum CANEndianType
+    {
+        Little=0,
+        Big=1,
+    }
+
+    public enum CANErrorCode
+    {
+        None = 0,
+        CommError = 1,
+        NotEnoughSpace = 2,
+        UploadFileError = 3,
+        PortNotOpen = 4,
+        UploadTimeOut = 5,
+        UploadCancelled = 6,
+        IllegalModule = 7,
+    }
+}
