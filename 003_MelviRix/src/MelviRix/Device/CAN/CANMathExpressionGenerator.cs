@@ -39,7 +39,7 @@ namespace MelviRix.Device.CAN
             if (startOriginalChannelIndex == endOriginalChannelIndex)
             {
                 mathExpression = GetCommChannel(startOriginalChannelIndex) +
-                    "*" + GeneratePowerStatement(CommBitsLength - endOriginalChannelBit - 1) +
+                    "/" + GeneratePowerStatement(CommBitsLength - endOriginalChannelBit - 1) +
                     GenerateMODStatement((GeneratePowerStatement(bitCount)));
             }
 

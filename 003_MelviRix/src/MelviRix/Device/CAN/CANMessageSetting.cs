@@ -38,9 +38,12 @@ namespace MelviRix.Device.CAN
             signals.Add(signal);
         }
 
+        /// <summary>
+        /// The first signal with that SignalName; null when none matches.
+        /// </summary>
         public CANSignalSetting GetSignal(string name)
         {
-            return new CANSignalSetting();
+            return signals.FirstOrDefault(signal => signal.SignalName == name);
         }
 
         /// <summary>
