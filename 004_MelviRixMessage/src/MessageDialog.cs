@@ -43,8 +43,8 @@ namespace MelviRix.Message
             btn02.Visibility = btn02Label.Length > 0 ? Visibility.Visible : Visibility.Collapsed;
             btn03.Visibility = btn03Label.Length > 0 ? Visibility.Visible : Visibility.Collapsed;
 
-            MinimizeButtonState = WindowButtonState.Hide;
-            MaximizeButtonState = WindowButtonState.Hide;
+            MinimizeButtonState = WindowButtonState.Hidden;
+            MaximizeButtonState = WindowButtonState.Hidden;
 
             Owner = owner;
             Title = title;
