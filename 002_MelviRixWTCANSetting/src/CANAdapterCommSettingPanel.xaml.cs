@@ -88,7 +88,7 @@ namespace MelviRix.WT_CAN_Setting
             set
             {
                 this.commSetting.MacAddress = value;
-                this.OnPropertyChanged("MacAdress");
+                this.OnPropertyChanged("MacAddress");
             }
         }
 

@@ -244,11 +244,11 @@ namespace  MelviRix.WT_CAN_Setting
                     // failed read, or a serial without a licence, gives NoAuth and skips the erase
                     // and every upload.
                     Thread.Sleep(200);
-                    bool success = configurator.ReadHardwareSerialNo(ref serialNumber);
+                    bool success = configurator.ReadHardwareSerialNo(out serialNumber);
                     if(!success)
                     {
                         Thread.Sleep(500);
-                        success = configurator.ReadHardwareSerialNo(ref serialNumber);
+                        success = configurator.ReadHardwareSerialNo(out serialNumber);
                     }
                     if(success)
                     {
@@ -275,11 +275,11 @@ namespace  MelviRix.WT_CAN_Setting
                     string autoExecFilePath = Path.Combine(appPath, canAdapterBatFileName);
 
                     string canExecFilePath;
-                    // Device types that come after WT3000 in the enum take the executable from a
+                    // Device types that come after WT3000E in the enum take the executable from a
                     // subfolder named after the type, as in <appdir>\<DeviceType>\MBT00.EXE. Other
                     // types use <appdir>\MBT00.EXE. The type is read from
                     // DeviceConfigFile.deviceUnitSave, not from the deviceUnit field.
-                    if((int)DeviceConfigFile.deviceUnitSave.DeviceUnit.DeviceType > (int)DeviceTypeID.WT3000)
+                    if((int)DeviceConfigFile.deviceUnitSave.DeviceUnit.DeviceType > (int)DeviceTypes.WT3000E)
                     {
                         canExecFilePath = Path.Combine(appPath, DeviceConfigFile.deviceUnitSave.DeviceUnit.DeviceType.ToString(), canAdapterExeFileName);
                     }

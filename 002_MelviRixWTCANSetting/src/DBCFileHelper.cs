@@ -84,7 +84,7 @@ namespace MelviRix.WT_CAN_Setting
             {
                 // 设置MessageIDコード
                 long messageID = channelList[i].MessageID;
-                if (channelList[i].FrameFormat == CANFrameFormat.ExtendFormat)
+                if (channelList[i].FrameFormat == CANFrameFormat.XTD)
                 {
                     // DBC marks extended 29-bit identifiers by setting bit 31. For example,
                     // 0x18FF50E5 is written as 2566869221, which is 0x98FF50E5.
@@ -93,7 +93,7 @@ namespace MelviRix.WT_CAN_Setting
 
                 // 设置起始位
                 int startBit = channelList[i].StartBit;
-                if (channelList[i].EndianType == CANEndianType.BigEndian)
+                if (channelList[i].EndianType == 0)
                 {
                     // The stored big-endian start bit differs by 17 from the value written. For
                     // example, 24 is written as 7.
@@ -102,7 +102,7 @@ namespace MelviRix.WT_CAN_Setting
 
                 // 设置ValueTypeコード
                 String strValueType = "-";
-                // Only Unsigned gets "+". Every other value type, including Real32 and Real64, is
+                // Only Unsigned gets "+". Every other value type, including Float and Double, is
                 // written as signed.
                 if (channelList[i].ValueType == CANValueType.Unsigned)
                 {
@@ -138,13 +138,13 @@ namespace MelviRix.WT_CAN_Setting
                 // 生成DBCSIG内容
                 switch (channelList[i].ValueType)
                 {
-                    case CANValueType.Real32:
+                    case CANValueType.Float:
                         // In SIG_VALTYPE_, 1 marks a 32-bit float and 2 a 64-bit double. Integer
                         // signals need no entry.
                         strSIG.Append("SIG_VALTYPE_ " + messageID + " " + channelList[i].SingleName + " : 1;\r\n");
                         break;
 
-                    case CANValueType.Real64:
+                    case CANValueType.Double:
                         strSIG.Append("SIG_VALTYPE_ " + messageID + " " + channelList[i].SingleName + " : 2;\r\n");
                         break;
 

@@ -68,7 +68,7 @@ namespace MelviRix.WT_CAN_Setting
                 {
                     savePath = AppHelper.GetAppDataFolder() + "\\" + saveConfigFileName;
                 }
-                File.WriteAllText(savePath, strConfig);
+                File.WriteAllText(savePath, strConfig, Encoding.Unicode);
             }
             catch
             {

@@ -238,11 +238,11 @@ namespace MelviRix.WT_CAN_Setting
             {
                 // 11bitID 或 29bitID 之节上限
                 int idLimit = int.MaxValue;
-                if(deviceUnit.FrameFormat == CANFrameFormat.Standard)
+                if(deviceUnit.FrameFormat == CANFrameFormat.STD)
                 {
                     idLimit = 2047; // 0x7FF
                 }
-                else if(deviceUnit.FrameFormat == CANFrameFormat.Extended)
+                else if(deviceUnit.FrameFormat == CANFrameFormat.XTD)
                 {
                     idLimit = 536870911; // 0x1FFFFFFF
                 }

@@ -177,8 +177,8 @@ namespace MelviRix.WT_CAN_Setting
                 Visibility ret = Visibility.Collapsed;
                 int count;
                 // Both limit properties call the same check. The count is shown only when the
-                // result is not Normal.
-                if (DeviceUnit.CheckCANChannelLimitCount(deviceUnit, out count) != CheckChannelLimitResult.Normal)
+                // result is not None.
+                if (DeviceUnit.CheckCANChannelLimitCount(deviceUnit, out count) != CANLimitCode.None)
                 {
                     ret = Visibility.Visible;
                 }
@@ -193,7 +193,7 @@ namespace MelviRix.WT_CAN_Setting
             {
                 String ret = "";
                 int count;
-                if (DeviceUnit.CheckCANChannelLimitCount(deviceUnit, out count) != CheckChannelLimitResult.Normal)
+                if (DeviceUnit.CheckCANChannelLimitCount(deviceUnit, out count) != CANLimitCode.None)
                 {
                     ret = count.ToString();
                 }

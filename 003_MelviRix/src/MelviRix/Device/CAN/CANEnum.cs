@@ -36,5 +36,15 @@ namespace MelviRix.Device.CAN
         UploadTimeOut = 5,
         UploadCancelled = 6,
         IllegalModule = 7,
+        NoAuth = 8,
+
+        // The names CANSettingSendPanel reads for the failures WriteFile reports.
+        Success = None,
+        WriteFileFailed = UploadFileError,
+        OpenSessionFailed = PortNotOpen,
+        EraseFailed = NotEnoughSpace,
+        CreateFileFailed = CommError,
+        CloseFileFailed = UploadTimeOut,
+        InitializeFailed = UploadCancelled,
     }
 }
