@@ -88,7 +88,7 @@ namespace MelviRix.WT_CAN_Setting
             {
                 CANAdapterCommSettingPanel panel = new CANAdapterCommSettingPanel();
                 panel.RestoreData(commSetting);
-                CustomDialog dlg = new CustomDialog(this.Owner, Resource.IDS_CAN_AdapterCommSetting, true, panel){ Width = 560.0, Height = 230.0 };
+                CustomProgressDialog dlg = new CustomProgressDialog(this.Owner, Resource.IDS_CAN_AdapterCommSetting, true, panel){ Width = 560.0, Height = 230.0 };
                 var result = dlg.ShowDialog();
 
                 if(result.HasValue && result.Value == true)

@@ -22,7 +22,7 @@ namespace MelviRix.WT_CAN_Setting
     using System.Windows.Threading;
 
     //windows wpf
-    using Microsoft.Windows.Controls.Ribbon;
+    using System.Windows.Controls.Ribbon;
 
     //custom
     using CustomWindow;
@@ -408,7 +408,7 @@ namespace MelviRix.WT_CAN_Setting
         private void OnAbout(Object sender, RoutedEventArgs e)
         {
             AboutPanel panel = new AboutPanel();
-            CustomDialog customDialog = new CustomDialog(this, Resource.IDS_About, false, panel) { Width = 510, Height = 150 };
+            CustomProgressDialog customDialog = new CustomProgressDialog(this, Resource.IDS_About, false, panel) { Width = 510, Height = 150 };
             customDialog.ShowDialog();
         }
 
@@ -551,7 +551,7 @@ namespace MelviRix.WT_CAN_Setting
                 }
             }
             //--------------------------------------------------------
-            CustomDialog customDialog = new CustomDialog(Application.Current.MainWindow, Resource.IDS_NewProjectSetting, true, panel,
+            CustomProgressDialog customDialog = new CustomProgressDialog(Application.Current.MainWindow, Resource.IDS_NewProjectSetting, true, panel,
             delegate (Object sender0)
             {
                 panel.ConvertFrameToData();
@@ -592,7 +592,7 @@ namespace MelviRix.WT_CAN_Setting
                         }
                     }
 
-                    if (Limited != CANLimitCode.OK)                                 //有不合規情況
+                    if (Limited != CANLimitCode.None)                                 //有不合規情況
                     {
                         if (!MessageDialog.ShowWarning(Application.Current.MainWindow, warningCode, validCANCount)) //限額-新增的數量
                             isClose = false;
@@ -632,7 +632,7 @@ namespace MelviRix.WT_CAN_Setting
                 // The panel is seeded with the current unit, but the stored project is replaced
                 // only when OK is returned.
                 panel.Setup(this.projectSetting, DeviceConfigFile.deviceUnitSave.DeviceUnit as DeviceUnit);
-                CustomDialog customDialog = new CustomDialog(Application.Current.MainWindow, Resource.IDS_EditProjectSetting, true, panel,
+                CustomProgressDialog customDialog = new CustomProgressDialog(Application.Current.MainWindow, Resource.IDS_EditProjectSetting, true, panel,
                 delegate (Object sender0)
                 {
                     panel.ConvertFrameToData();
@@ -671,7 +671,7 @@ namespace MelviRix.WT_CAN_Setting
                             }
                         }
 
-                        if (Limited != CANLimitCode.OK)                                 //有不合規情況
+                        if (Limited != CANLimitCode.None)                                 //有不合規情況
                         {
                             if (!MessageDialog.ShowWarning(Application.Current.MainWindow, warningCode, validCANCount)) //限額-新增的數量
                                 isClose = false;
@@ -787,7 +787,7 @@ namespace MelviRix.WT_CAN_Setting
             //-------------------------------------------------------------
             AuthManagePanel panel = new AuthManagePanel();
             panel.Setup();
-            CustomDialog customDialog = new CustomDialog(this, Resource.IDS_AuthManage, false, panel) { Width = 620, Height = 300 };
+            CustomProgressDialog customDialog = new CustomProgressDialog(this, Resource.IDS_AuthManage, false, panel) { Width = 620, Height = 300 };
             customDialog.ShowDialog();
         }
 
@@ -831,7 +831,7 @@ namespace MelviRix.WT_CAN_Setting
         {
             SystemSettingPanel panel = new SystemSettingPanel();
             panel.RestoreData(this.dataModel.viewSetting);
-            CustomDialog customDialog = new CustomDialog(this, Resource.IDS_SystemSetting, true, panel) { Width = 500, Height = 160};
+            CustomProgressDialog customDialog = new CustomProgressDialog(this, Resource.IDS_SystemSetting, true, panel) { Width = 500, Height = 160};
             bool? resultSetting = customDialog.ShowDialog();
             if (resultSetting == true)
             {
