@@ -7,8 +7,10 @@ using Xunit;
 namespace MelviRix.Tests
 {
     /// <summary>
-    /// The adapter is the MiniOS7 stand-in's folder; one class, so its tests never run at once.
+    /// The adapter is the MiniOS7 stand-in's folder; one class, so its tests never run at once. It
+    /// logs, so it shares the LogWriter collection with LogTests.
     /// </summary>
+    [Collection("LogWriter")]
     public class CANAdapterTests
     {
         private readonly string adapterDir;

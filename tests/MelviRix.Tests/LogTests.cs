@@ -5,6 +5,7 @@ using Xunit;
 
 namespace MelviRix.Tests
 {
+    [Collection("LogWriter")]
     public class LogTests
     {
         [Fact]
