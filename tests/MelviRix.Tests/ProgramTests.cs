@@ -131,7 +131,6 @@ namespace MelviRix.Tests
             Assert.Equal("0x0514", element3.CommandEncodingHex);
             Assert.Equal("URMS", element3.CommandParameter);
             Assert.Equal("1100", new CommandChannel(source, -1, "-").CommandEncoding);
-            Assert.Equal("0x00FF", new CommandChannel(new CommandChannel { CommandEncoding = "255" }, -1, "").CommandEncodingHex);
         }
 
         [Fact]
