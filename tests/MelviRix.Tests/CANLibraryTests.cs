@@ -49,7 +49,7 @@ namespace MelviRix.Tests
                          CANMathExpressionGenerator.Generate(5, 2, 3, 10, 0.5, 1));
             Assert.Equal("K11*(RC1.MOD.(K2**(K10*K8+K4))*(K2**(K1*K8+K4))+RC2/(K2**(K2*K8+K4)).MOD.(K2**(K1*K8+K4)))+K12",
                          CANMathExpressionGenerator.Generate(3, 2, 4, 16, 0.5, -3));
-            Assert.Equal("K2*(RC1.MOD.(K2**(K2*K8+K10))*(K2**(K6*K8+K10))+RC2*(K2**(K4*K8+K10))+RC3/(K2**(K2*K8+K10)).MOD.(K2**(K2*K8+K10)))+K10",
+            Assert.Equal("K2*(RC1.MOD.(K2**(K2*K8+K10))*(K2**(K6*K8+K10))+RC2*(K2**(K2*K8+K10))+RC3/(K2**(K2*K8+K10)).MOD.(K2**(K2*K8+K10)))+K10",
                          CANMathExpressionGenerator.Generate(0, 8, 16, 64, 2, 0));
         }
 

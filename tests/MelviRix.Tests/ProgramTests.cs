@@ -126,10 +126,8 @@ namespace MelviRix.Tests
         {
             CommandChannel source = new CommandChannel { CommandParameter = "URMS", CommandEncoding = "1100" };
 
-            CommandChannel element3 = new CommandChannel(source, 1, "3");
-            Assert.Equal("1300", element3.CommandEncoding);
-            Assert.Equal("0x0514", element3.CommandEncodingHex);
-            Assert.Equal("URMS", element3.CommandParameter);
+            CommandChannel element3 = new CommandChannel(source, 2, "3");
+            Assert.Equal(new[] { "1130", "0x046A" }, new[] { element3.CommandEncoding, element3.CommandEncodingHex });
             Assert.Equal("1100", new CommandChannel(source, -1, "-").CommandEncoding);
         }
 

@@ -69,7 +69,7 @@ namespace MelviRix.Device.CAN
                 mathExpression = GetCommChannel(startOriginalChannelIndex) +
                                  GenerateMODStatement(GeneratePowerStatement(leftShift)) +
                                  "*" + GeneratePowerStatement(rightShift + CommBitsLength) +
-                                 "+" + GetCommChannel(middleChannelIndex) + "*" + GeneratePowerStatement(CommBitsLength) +
+                                 "+" + GetCommChannel(middleChannelIndex) + "*" + GeneratePowerStatement(rightShift) +
                                  "+" + GetCommChannel(endOriginalChannelIndex) +
                                  "/" + GeneratePowerStatement(CommBitsLength - endOriginalChannelBit - 1) +
                                  GenerateMODStatement(GeneratePowerStatement(rightShift));
