@@ -1,3 +1,4 @@
+using System.Collections.Specialized;
 using System.Linq;
 using System.Windows;
 using System.Windows.Controls;
@@ -25,7 +26,9 @@ namespace MelviRix.WT_CAN_Setting
         {
             dataModel = new CANChannelSelectPanelDataModel();
             dataModel.Setup(deviceUnit);
-            dataModel.CANChannelListView.CollectionChanged += (s, e) => OnStateBarChange();
+            // Edit settings keeps the same list, so the handler is taken off before it is added.
+            dataModel.CANChannelListView.CollectionChanged -= OnCANChannelListChanged;
+            dataModel.CANChannelListView.CollectionChanged += OnCANChannelListChanged;
             this.DataContext = dataModel;
             OnStateBarChange();
         }
@@ -58,6 +61,11 @@ namespace MelviRix.WT_CAN_Setting
             return result;
         }
 
+        private void OnCANChannelListChanged(object sender, NotifyCollectionChangedEventArgs e)
+        {
+            OnStateBarChange();
+        }
+
         private void OnStateBarChange()
         {
             if (stateBarChangeEvent != null)
@@ -68,13 +76,20 @@ namespace MelviRix.WT_CAN_Setting
 
         private void OnGroupClick(object sender, RoutedEventArgs e)
         {
-            dataModel.UpdateFunctionViewChannel();
+            // No project yet (New was cancelled): there is nothing to update.
+            if (dataModel != null)
+            {
+                dataModel.UpdateFunctionViewChannel();
+            }
         }
 
         private void OnAddAllClick(object sender, RoutedEventArgs e)
         {
-            dataModel.AddAllFunctionToCANChannel();
-            dataModel.UpdateFunctionViewChannel();
+            if (dataModel != null)
+            {
+                dataModel.AddAllFunctionToCANChannel();
+                dataModel.UpdateFunctionViewChannel();
+            }
         }
     }
 }

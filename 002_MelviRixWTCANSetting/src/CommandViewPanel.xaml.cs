@@ -118,9 +118,8 @@ namespace MelviRix.WT_CAN_Setting
                     selected = SelectedTorqueIndex;
                 }
 
-                // The remembered index must be below list.Count; a larger one makes the indexer
-                // throw.
-                Parameter2 = list[selected];
+                // An index remembered from a device with more elements takes the first entry.
+                Parameter2 = selected < list.Count ? list[selected] : list[0];
                 OnPropertyChanged("Parameter2");
             }
         }

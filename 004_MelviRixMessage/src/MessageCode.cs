@@ -7,9 +7,12 @@ namespace MelviRix.Message
         Error
     }
 
+    /// <summary>
+    /// 0 is no button, as when the dialog is closed without a click.
+    /// </summary>
     public enum MessageBtns
     {
-        Button01,
+        Button01 = 1,
         Button02,
         Button03
     }

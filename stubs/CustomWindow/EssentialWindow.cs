@@ -53,6 +53,9 @@ namespace CustomWindow
                 if (placeholder != null && placeholder.Child == null)
                 {
                     StackPanel buttons = new StackPanel { Orientation = Orientation.Horizontal };
+                    // A pressed button captures the mouse; its MouseMove must not reach the header,
+                    // whose DragMove would take the button-up and so the click.
+                    buttons.MouseMove += (s2, e2) => e2.Handled = true;
                     buttons.Children.Add(minimizeButton);
                     buttons.Children.Add(maximizeButton);
                     buttons.Children.Add(closeButton);

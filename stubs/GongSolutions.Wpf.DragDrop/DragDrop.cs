@@ -123,6 +123,9 @@ namespace GongSolutions.Wpf.DragDrop
 
         private static DragInfo currentDrag;
         private static Point dragStart;
+        private static bool pressedInTextBox;
+        private static object pressedItem;
+        private static List<object> pressedSelection;
         private static Adorner adorner;
 
         public static readonly DependencyProperty IsDragSourceProperty =
@@ -146,7 +149,9 @@ namespace GongSolutions.Wpf.DragDrop
             UIElement element = (UIElement)d;
             if ((bool)e.NewValue)
             {
-                element.PreviewMouseLeftButtonDown += (s, args) => dragStart = args.GetPosition(element);
+                element.PreviewMouseLeftButtonDown += OnDragSourceMouseDown;
+                element.AddHandler(UIElement.MouseLeftButtonDownEvent, new MouseButtonEventHandler(OnDragSourceMouseDownDone), true);
+                element.PreviewMouseLeftButtonUp += OnDragSourceMouseUp;
                 element.PreviewMouseMove += OnDragSourceMouseMove;
             }
         }
@@ -163,17 +168,73 @@ namespace GongSolutions.Wpf.DragDrop
             }
         }
 
+        /// <summary>
+        /// A press inside a text box selects text and starts no drag. A plain press on one of
+        /// several selected rows keeps the selection, so that all of them can be dragged.
+        /// </summary>
+        private static void OnDragSourceMouseDown(object sender, MouseButtonEventArgs e)
+        {
+            MultiSelector source = sender as MultiSelector;
+            dragStart = e.GetPosition((IInputElement)sender);
+            pressedItem = null;
+            pressedSelection = null;
+            pressedInTextBox = false;
+            for (DependencyObject d = e.OriginalSource as DependencyObject; d != null && d != sender; d = d is Visual ? VisualTreeHelper.GetParent(d) : LogicalTreeHelper.GetParent(d))
+            {
+                pressedInTextBox |= d is TextBoxBase;
+            }
+            DependencyObject container = source != null ? ItemsControl.ContainerFromElement(source, e.OriginalSource as DependencyObject) : null;
+            object item = container != null ? source.ItemContainerGenerator.ItemFromContainer(container) : null;
+            if (!pressedInTextBox && item != null && source.SelectedItems.Count > 1 && source.SelectedItems.Contains(item) && Keyboard.Modifiers == ModifierKeys.None)
+            {
+                pressedItem = item;
+                pressedSelection = source.SelectedItems.Cast<object>().ToList();
+                e.Handled = true;
+            }
+        }
+
+        /// <summary>
+        /// A DataGrid cell selects its row on a press even when the press is handled, so the kept
+        /// selection is put back after it.
+        /// </summary>
+        private static void OnDragSourceMouseDownDone(object sender, MouseButtonEventArgs e)
+        {
+            MultiSelector source = sender as MultiSelector;
+            if (source != null && pressedSelection != null)
+            {
+                foreach (object item in pressedSelection.Where(item => !source.SelectedItems.Contains(item)))
+                {
+                    source.SelectedItems.Add(item);
+                }
+            }
+        }
+
+        /// <summary>
+        /// Released without a drag: the selection narrows to the pressed row, as a plain click does.
+        /// </summary>
+        private static void OnDragSourceMouseUp(object sender, MouseButtonEventArgs e)
+        {
+            MultiSelector source = sender as MultiSelector;
+            if (source != null && pressedItem != null)
+            {
+                source.UnselectAll();
+                source.SelectedItem = pressedItem;
+            }
+            pressedItem = null;
+            pressedSelection = null;
+        }
+
         private static void OnDragSourceMouseMove(object sender, MouseEventArgs e)
         {
             MultiSelector source = sender as MultiSelector;
             Vector moved = e.GetPosition(source) - dragStart;
-            if (source == null || e.LeftButton != MouseButtonState.Pressed || currentDrag != null
+            if (source == null || e.LeftButton != MouseButtonState.Pressed || currentDrag != null || pressedInTextBox
                 || (Math.Abs(moved.X) < SystemParameters.MinimumHorizontalDragDistance && Math.Abs(moved.Y) < SystemParameters.MinimumVerticalDragDistance)
                 || ItemsControl.ContainerFromElement(source, e.OriginalSource as DependencyObject) == null)
             {
                 return;
             }
-            List<object> selected = source.SelectedItems.Cast<object>().ToList();
+            List<object> selected = pressedSelection ?? source.SelectedItems.Cast<object>().ToList();
             if (selected.Count == 0)
             {
                 return;
@@ -186,6 +247,8 @@ namespace GongSolutions.Wpf.DragDrop
             finally
             {
                 currentDrag = null;
+                pressedItem = null;
+                pressedSelection = null;
                 RemoveAdorner();
             }
         }

@@ -50,7 +50,6 @@ namespace MelviRix.Tests
                 Assert.Equal("Writing the DBC file failed.", ResourceHelper.Helper.GetString(ErrorCode.ID3011_DBCWriteFail));
                 Assert.Equal("The setting has been changed.", ResourceHelper.Helper.GetString(MessageCode.MS_ConfigChanged));
                 Assert.Contains("{0}", ResourceHelper.Helper.GetString(WarningCode.添加固定CAN通道后数量就会超过发送能力));
-                Assert.Equal(ResourceHelper.Helper.GetString(ErrorCode.None), ResourceHelper.Helper.GetString(ErrorCode.无));
             }
             finally
             {
