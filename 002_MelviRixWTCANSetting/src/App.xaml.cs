@@ -20,7 +20,10 @@ namespace MelviRix.WT_CAN_Setting
             Exception ex = e.ExceptionObject as Exception;
             string secondInfo = "非WPF窗体线程异常: " + ex.Message + Environment.NewLine + ex.StackTrace;
             LogWriter.Instance.WriteToLog(EventLogEntryType.Error, secondInfo);
-            MessageDialog.ShowError(App.Current.MainWindow, ErrorCode.UnhandleException);
+            // The process ends after this handler, so the queued entry is written now.
+            LogWriter.Instance.FinalizeLog();
+            // The dialog is shown on the UI thread, whichever thread threw.
+            App.Current.Dispatcher.Invoke(() => MessageDialog.ShowError(App.Current.MainWindow, ErrorCode.UnhandleException));
         }
     }
 }

@@ -33,15 +33,20 @@ namespace MelviRix.WT_CAN_Setting
                 sw = new StreamWriter(fs, Encoding.ASCII);
                 sw.AutoFlush = true;
 
-                //Write File Header
-                WriteFileHeader(deviceUnit);
-                WriteMessages(deviceUnit);
-
-                // Close the file
-                sw.Close();
-                fs.Close();
-                sw.Dispose();
-                sw = null;
+                try
+                {
+                    //Write File Header
+                    WriteFileHeader(deviceUnit);
+                    WriteMessages(deviceUnit);
+                }
+                finally
+                {
+                    // Close the file, also when writing failed
+                    sw.Close();
+                    fs.Close();
+                    sw.Dispose();
+                    sw = null;
+                }
 
                 result = true;
             }
@@ -73,9 +78,9 @@ namespace MelviRix.WT_CAN_Setting
             if (channelList != null)
             {
                 // The first two channels are written as fixed only when AddFixedChannel is set and
-                // there are more than two channels. Otherwise two placeholder lines with ID -1 are
-                // built from channel 0, so an empty, non-null list throws here.
-                if (deviceUnit.AddFixedChannel && channelList.Count > 2)
+                // there are at least two channels. Otherwise two placeholder lines with ID -1 are
+                // built from channel 0, or from the device unit's format for an empty list.
+                if (deviceUnit.AddFixedChannel && channelList.Count >= 2)
                 {
                     for (int i = 0; i < 2; i++)
                     {
@@ -86,7 +91,7 @@ namespace MelviRix.WT_CAN_Setting
                 {
                     for (int i = 0; i < 2; i++)
                     {
-                        output += GenerateSettingSignalLine(channelList[0], -1) + "\r\n";
+                        output += GenerateSettingSignalLine(channelList.Count > 0 ? channelList[0] : new ChannelBase { FrameFormat = deviceUnit.FrameFormat, EndianType = deviceUnit.EndianType }, -1) + "\r\n";
                     }
                 }
             }

@@ -222,12 +222,13 @@ namespace  MelviRix.WT_CAN_Setting
         /// <summary>
         /// Steps run in order: write the local settings file, connect, check the licence, erase the
         /// flash, then upload the settings file with the serial, autoexec.bat and the executable.
-        /// Each upload runs only if every earlier step succeeded. Any exception becomes
-        /// SendFileFail and is logged.
+        /// Each upload runs only if every earlier step succeeded. A settings file that cannot be
+        /// written gives WriteFileFail. Any exception becomes SendFileFail and is logged.
         /// </summary>
         private ErrorCode WriteData(Action<int> progressFunc)
         {
             ErrorCode result = ErrorCode.None;
+            CANAdapterConfigurator configurator = null;
         try
             {
             //將設定檔由DeviceUnit產生
@@ -236,7 +237,7 @@ namespace  MelviRix.WT_CAN_Setting
                 {
                     progressFunc(0);//開始傳送
                     CANErrorCode cAdaperterResult = CANErrorCode.Success;
-                    CANAdapterConfigurator configurator = new CANAdapterConfigurator();
+                    configurator = new CANAdapterConfigurator();
                     configurator.Connect(CANAdapter.CommSetting.IP);
 
                     string serialNumber = "";
@@ -354,10 +355,17 @@ namespace  MelviRix.WT_CAN_Setting
                     configurator.Disconnect();
                     result = ConvertErrorCode(cAdaperterResult);
                 }
+                else
+                {
+                    result = ErrorCode.WriteFileFail;
+                }
 
             }
             catch(Exception ex)
             {
+                // A session already opened is closed again.
+                if(configurator != null)
+                    configurator.Disconnect();
                 result = ErrorCode.SendFileFail;
                 LogWriter.Instance.WriteToLog(EventLogEntryType.Error, string.Format("Error happened in WriteData(). Detail:{0}", ex.Message));
             }

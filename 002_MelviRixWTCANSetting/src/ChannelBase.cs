@@ -28,8 +28,12 @@ namespace MelviRix.WT_CAN_Setting
         private int startBit;
         private string msgName;
         private string signalName;
-        private double scaleMin;
-        private double scaleMax;
+        // Saved and loaded as they are, so a load does not swap them against the zero range of
+        // the new object. Copies set them directly for the same reason.
+        [DataMember(Name = "ScaleMin")]
+        protected double scaleMin;
+        [DataMember(Name = "ScaleMax")]
+        protected double scaleMax;
         private string _uint;
         private CANFrameFormat frameFormat;
         private int endianType;
@@ -186,7 +190,6 @@ namespace MelviRix.WT_CAN_Setting
         /// <summary>
         /// スケーリング値下限
         /// </summary>
-        [DataMember]
         public double ScaleMin
         {
             get { return scaleMin; }
@@ -214,7 +217,6 @@ namespace MelviRix.WT_CAN_Setting
         /// <summary>
         /// スケーリング値上限
         /// </summary>
-        [DataMember]
         public double ScaleMax
         {
             get { return scaleMax; }
@@ -309,7 +311,8 @@ namespace MelviRix.WT_CAN_Setting
 
         /// <summary>
         /// Copies through the property setters, so names are revalidated and units lose their
-        /// quotes. A name that fails validation leaves the copy's name null.
+        /// quotes. A name that fails validation leaves the copy's name null. The scale range is
+        /// copied as it is.
         /// </summary>
         public ChannelBase(ChannelBase channel)
         {
@@ -327,8 +330,8 @@ namespace MelviRix.WT_CAN_Setting
             FrameFormat = channel.FrameFormat;
             Factor = channel.Factor;
             Offset = channel.Offset;
-            ScaleMin = channel.ScaleMin;
-            ScaleMax = channel.ScaleMax;
+            scaleMin = channel.ScaleMin;
+            scaleMax = channel.ScaleMax;
             Uint = channel.Uint;
             Harmonic = channel.Harmonic;
             HarmonicEnable = channel.HarmonicEnable;

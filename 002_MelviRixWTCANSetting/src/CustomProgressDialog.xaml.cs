@@ -198,11 +198,11 @@ namespace MelviRix.WT_CAN_Setting
         /// </summary>
         public void HideBusyIndicator()
         {
-            // Reads the current IsEnabled, so a hide issued before the queued show has run finds
-            // the window still enabled and does nothing.
-            if (!this.IsEnabled)
+            // IsEnabled is read on the UI thread after the work queued before this call, so a
+            // show issued earlier has disabled the window by then.
+            Dispatcher.BeginInvoke((Action)(() =>
             {
-                Dispatcher.BeginInvoke((Action)(() =>
+                if (!this.IsEnabled)
                 {
                     loadingWaitWnd.Stop();
                     loadingWaitWnd.Hide();
@@ -211,8 +211,8 @@ namespace MelviRix.WT_CAN_Setting
                     this.IsEnabled = true;
                     this.Activate();
                     this.Focus();
-                }), System.Windows.Threading.DispatcherPriority.Normal, null);
-            }
+                }
+            }), System.Windows.Threading.DispatcherPriority.Normal, null);
         }
 
         /// <summary>
@@ -242,9 +242,10 @@ namespace MelviRix.WT_CAN_Setting
         {
             Dispatcher.BeginInvoke((Action)(() =>
             {
+                // Closed, not hidden, since each show makes a new progress window.
                 if (loadingProgressWnd != null)
                 {
-                    loadingProgressWnd.Hide();
+                    loadingProgressWnd.Close();
                 }
                 // With the reference cleared, later UpdateProgressIndicator calls do nothing until
                 // the next ShowProgressIndicator.

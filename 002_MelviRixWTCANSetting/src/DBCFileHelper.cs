@@ -37,6 +37,8 @@ namespace MelviRix.WT_CAN_Setting
                     // Output order is the header, then the BO_ blocks, a three-line gap, and
                     // finally the SIG_VALTYPE_ lines.
                     SW.Write(strFront.Append(StrBO).Append("\r\n\r\n\r\n").Append(StrSIG).Append("\r\n"));
+                    // Flushed before success is set, so a full disk gives false.
+                    SW.Flush();
                     ret = true;
                 }
                 catch (Exception)
@@ -47,8 +49,8 @@ namespace MelviRix.WT_CAN_Setting
                     try
                     {
                         // If the StreamWriter constructor threw, SW is null here. The resulting
-                        // exception is caught by the inner handler.
-                        SW.Flush();
+                        // exception is caught by the inner handler. Close releases the file even
+                        // when its own flush fails.
                         SW.Close();
                     }
                     catch (Exception)

@@ -58,12 +58,13 @@ namespace MelviRix.WT_CAN_Setting
         /// </summary>
         /// <param name="strConfig">设备文件</param>
         /// <param name="savePath">保存文件夹路径</param>
-        public static void WriteDeviceConfig(string strConfig, string savePath = "")
+        /// <returns>是否写入成功</returns>
+        public static bool WriteDeviceConfig(string strConfig, string savePath = "")
         {
             try
             {
                 // An empty path selects the default save file in the app data folder. A write
-                // failure is not reported to the caller.
+                // failure returns false.
                 if (savePath == "")
                 {
                     savePath = AppHelper.GetAppDataFolder() + "\\" + saveConfigFileName;
@@ -72,7 +73,9 @@ namespace MelviRix.WT_CAN_Setting
             }
             catch
             {
+                return false;
             }
+            return true;
         }
 
         /// <summary>

@@ -49,8 +49,8 @@ namespace MelviRix.WT_CAN_Setting
             FrameFormat = channel.FrameFormat;
             Factor = channel.Factor;
             Offset = channel.Offset;
-            ScaleMin = channel.ScaleMin;
-            ScaleMax = channel.ScaleMax;
+            scaleMin = channel.ScaleMin;
+            scaleMax = channel.ScaleMax;
             Uint = channel.Uint;
             Harmonic = channel.Harmonic;
             HarmonicEnable = channel.HarmonicEnable;
@@ -98,8 +98,8 @@ namespace MelviRix.WT_CAN_Setting
             FrameFormat = channel.FrameFormat;
             Factor = channel.Factor;
             Offset = channel.Offset;
-            ScaleMin = channel.ScaleMin;
-            ScaleMax = channel.ScaleMax;
+            scaleMin = channel.ScaleMin;
+            scaleMax = channel.ScaleMax;
             Uint = channel.Uint;
             Harmonic = channel.Harmonic;
             HarmonicEnable = channel.HarmonicEnable;

@@ -166,13 +166,13 @@ namespace MelviRix.WT_CAN_Setting
 
         public void HideBusyIndicator()
         {
-            // IsEnabled is read at call time, so this only does something after a
-            // ShowBusyIndicator or ShowProgressIndicator has actually disabled the window. A call
-            // while the window is still enabled is dropped.
-            if (this.IsEnabled) { return; }             //201903030
+            // IsEnabled is read on the UI thread after the work queued before this call, so a
+            // ShowBusyIndicator issued earlier has disabled the window by then. A hide while the
+            // window is still enabled does nothing.
             this.Dispatcher.BeginInvoke(new System.Action(
                    delegate ()
                    {
+                       if (this.IsEnabled) { return; }             //201903030
                        this.loadingWaitWnd.Stop();
                        this.loadingWaitWnd.Hide();
                        this.IsEnabled = true;
@@ -203,10 +203,10 @@ namespace MelviRix.WT_CAN_Setting
                    delegate ()
                    {
                        // Hiding without a prior Show is tolerated, and the main window is
-                       // re-enabled either way.
+                       // re-enabled either way. The window is closed, since Show makes a new one.
                        if (this.loadingProgressWnd != null)
                        {
-                           this.loadingProgressWnd.Hide();
+                           this.loadingProgressWnd.Close();
                        }
                        this.loadingProgressWnd = null;
                        this.IsEnabled = true;
@@ -702,7 +702,16 @@ namespace MelviRix.WT_CAN_Setting
             if (openFileDlg.ShowDialog() == System.Windows.Forms.DialogResult.OK)
             {
                 ProjectSaveSetting projectSaveSetting = null;
-                File.ReadAllText(openFileDlg.FileName).JsonStringToObject<ProjectSaveSetting>(out projectSaveSetting);
+                // A file that cannot be read is shown as invalid, as bad text is.
+                string json = null;
+                try
+                {
+                    json = File.ReadAllText(openFileDlg.FileName);
+                }
+                catch (Exception)
+                {
+                }
+                json.JsonStringToObject<ProjectSaveSetting>(out projectSaveSetting);
                 if (projectSaveSetting != null &&
                     projectSaveSetting.DeviceUnit != null &&
                     projectSaveSetting.DeviceUnit.CANChannelList != null)
@@ -740,7 +749,10 @@ namespace MelviRix.WT_CAN_Setting
             {
                 string json;
                 DeviceConfigFile.deviceUnitSave.ObjectToJsonString(out json);
-                DeviceConfigFile.WriteDeviceConfig(json);
+                if (!DeviceConfigFile.WriteDeviceConfig(json))
+                {
+                    MessageDialog.ShowError(Application.Current.MainWindow, ErrorCode.WriteFileFail);
+                }
             }
             else
             {
@@ -771,7 +783,10 @@ namespace MelviRix.WT_CAN_Setting
                     DeviceConfigFile.deviceUnitSave.ObjectToJsonString(out json);
                     // Save As writes only to the chosen path; a later Save still goes through the
                     // no-path overload.
-                    DeviceConfigFile.WriteDeviceConfig(json, saveFileDlgDlg.FileName);
+                    if (!DeviceConfigFile.WriteDeviceConfig(json, saveFileDlgDlg.FileName))
+                    {
+                        MessageDialog.ShowError(Application.Current.MainWindow, ErrorCode.WriteFileFail);
+                    }
                 }
             }
         }

@@ -48,6 +48,8 @@ namespace MelviRix.Tests
             Assert.True(DBCFileHelper.WriteDBCFile(path, channels, true));
             Assert.Contains("BO_ 2147483904 MSG_256: 8 WTCANHost\r\n SG_ P1 : 7|32@0- (2,-1) [-10|10] \"W\" WTCANAdapter", File.ReadAllText(path));
             Assert.False(DBCFileHelper.WriteDBCFile(Path.Combine(TempFile(), "missing", "out.dbc"), channels, false));
+            // A full disk fails only when the buffered text is flushed.
+            Assert.False(DBCFileHelper.WriteDBCFile("/dev/full", channels, false));
             Assert.False(DBCFileHelper.WriteDBCFile(path, null, false));
         }
 
@@ -84,6 +86,17 @@ namespace MelviRix.Tests
             string[] lines = File.ReadAllLines(path);
             Assert.Equal(new[] { "-1,1,0", "-1,1,0", "5" }, new[] { lines[6], lines[7], lines[8] });
             Assert.Equal("1,256,1,0,0,COMMAND", lines[9]);
+
+            // Only the two fixed channels, then no channel at all.
+            unit.AddFixedChannel = true;
+            unit.CANChannelList = new ObservableCollection<FunctionChannel> { Channel(ChannelTypes.Fixed, "COMMAND", 256, 24), Channel(ChannelTypes.Fixed, "RESULT", 257, 24) };
+            Assert.True(new MelviRix.WT_CAN_Setting.CANSettingFileWriter().Write(unit, path));
+            Assert.Equal(new[] { "256,1,0", "257,1,0", "0" }, File.ReadAllLines(path)[6..]);
+            unit.AddFixedChannel = false;
+            unit.FrameFormat = CANFrameFormat.XTD;
+            unit.CANChannelList.Clear();
+            Assert.True(new MelviRix.WT_CAN_Setting.CANSettingFileWriter().Write(unit, path));
+            Assert.Equal(new[] { "-1,1,0", "-1,1,0", "0" }, File.ReadAllLines(path)[6..]);
             Assert.False(new MelviRix.WT_CAN_Setting.CANSettingFileWriter().Write(null, path));
         }
 
@@ -96,7 +109,11 @@ namespace MelviRix.Tests
                 DeviceUnit = new DeviceUnit
                 {
                     DeviceType = DeviceTypes.WT1800E, ElementNum = 3, StartAddress = 1792, BaudeRate = 250000, AddFixedChannel = true, ButtonVisible = 0x407,
-                    CANChannelList = new ObservableCollection<FunctionChannel> { Channel(ChannelTypes.Element, "PF", 1792, 24) },
+                    CANChannelList = new ObservableCollection<FunctionChannel>
+                    {
+                        Channel(ChannelTypes.Element, "PF", 1792, 24),
+                        new FunctionChannel(new ChannelBase { ScaleMax = 10, ScaleMin = 5 }), new FunctionChannel(new ChannelBase { ScaleMin = -10, ScaleMax = -5 }),
+                    },
                     CommandItems = new List<CommandParameter> { new CommandParameter { Parameter1Disp = "电压", ElementParameterIndex = 1, ElementParameterList = new List<string> { "1", "2" } } },
                 },
             };
@@ -112,6 +129,10 @@ namespace MelviRix.Tests
             FunctionChannel channel = opened.DeviceUnit.CANChannelList[0];
             Assert.Equal(new object[] { "PF", "PF1", "MSG_1792", 24, CANFrameFormat.XTD, CANValueType.Float, 2.0, -10.0, 10.0, "W", "Element1" },
                          new object[] { channel.Parameter, channel.SingleName, channel.MsgName, channel.StartBit, channel.FrameFormat, channel.ValueType, channel.Factor, channel.ScaleMin, channel.ScaleMax, channel.Uint, channel.DispToolTip });
+            // Ranges wholly above or below zero survive the copy and the load.
+            Assert.Equal(5, new ChannelBase(saved.DeviceUnit.CANChannelList[1]).ScaleMin);
+            Assert.Equal(new[] { 5.0, 10.0, -10.0, -5.0 }, new[] { saved.DeviceUnit.CANChannelList[1].ScaleMin, saved.DeviceUnit.CANChannelList[1].ScaleMax, saved.DeviceUnit.CANChannelList[2].ScaleMin, saved.DeviceUnit.CANChannelList[2].ScaleMax });
+            Assert.Equal(new[] { 5.0, 10.0, -10.0, -5.0 }, new[] { opened.DeviceUnit.CANChannelList[1].ScaleMin, opened.DeviceUnit.CANChannelList[1].ScaleMax, opened.DeviceUnit.CANChannelList[2].ScaleMin, opened.DeviceUnit.CANChannelList[2].ScaleMax });
             Assert.Equal("电压", opened.DeviceUnit.CommandItems[0].Parameter1Disp);
             Assert.Equal(new[] { "1", "2" }, opened.DeviceUnit.CommandItems[0].ElementParameterList);
 
