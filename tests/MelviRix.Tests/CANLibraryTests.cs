@@ -1,3 +1,4 @@
+using System.Globalization;
 using System.IO;
 using System.Text;
 using MelviRix.Device.CAN;
@@ -38,6 +39,20 @@ namespace MelviRix.Tests
                 "2,256,1,8,32,32,2,0,0,0,MSG_01,Power,,10,0",
             }, File.ReadAllLines(path));
             Assert.False(new CANSettingFileWriter().Write(null, path));
+
+            // A decimal comma in the user's locale does not split the fields.
+            CultureInfo culture = CultureInfo.CurrentCulture;
+            try
+            {
+                CultureInfo.CurrentCulture = new CultureInfo("de-DE");
+                message.AddSignal(new CANSignalSetting { SignalName = "Ratio", BitSize = 8, Factor = 0.25, Offset = 0.5, Maximum = 1.5, Minimum = 0 });
+                Assert.True(new CANSettingFileWriter().Write(setting, path));
+                Assert.Equal("3,256,1,8,0,8,0,0,0.25,0.5,MSG_01,Ratio,,1.5,0", File.ReadAllLines(path)[6]);
+            }
+            finally
+            {
+                CultureInfo.CurrentCulture = culture;
+            }
         }
 
         [Fact]

@@ -108,7 +108,7 @@ namespace MelviRix.Device.CAN
         /// <summary>
         /// Values match by exact double equality. The first new value seeds keys 1..10, then each
         /// new value takes the next key. Keys above 100 become W names: 101 gives W1, 150 gives
-        /// W50.
+        /// W50, 201 gives W101.
         /// </summary>
         private static string GetMathConst(double value)
         {
@@ -132,7 +132,7 @@ namespace MelviRix.Device.CAN
 
             if (keyInDic > 100)
             {
-                mathConst = "W" + (keyInDic % 100);
+                mathConst = "W" + (keyInDic - 100);
             }
             else
                 mathConst = "K" + keyInDic;

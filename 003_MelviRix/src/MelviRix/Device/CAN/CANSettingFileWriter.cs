@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Globalization;
 using System.Linq;
 using System.Text;
 using System.IO;
@@ -32,12 +33,19 @@ namespace MelviRix.Device.CAN
                 FileStream file=new FileStream(path, FileMode.Create, FileAccess.Write);
                 sw = new StreamWriter(file, Encoding.ASCII);
                 sw.AutoFlush = true;
-                WriteFileHeader( setting);
-                WriteMessages(setting);
-                sw.Close();
-                file.Close();
-                sw.Dispose();
-                sw = null;
+                try
+                {
+                    WriteFileHeader( setting);
+                    WriteMessages(setting);
+                }
+                finally
+                {
+                    // Closed also when writing failed.
+                    sw.Close();
+                    file.Close();
+                    sw.Dispose();
+                    sw = null;
+                }
                 success = true;
             }
 
@@ -77,7 +85,8 @@ namespace MelviRix.Device.CAN
         /// <summary>
         /// The field order is fixed: number, message ID, frame format, byte length, start bit, bit
         /// size, value type, endian, factor, offset, message name, signal name, unit, maximum,
-        /// minimum. Maximum comes before minimum.
+        /// minimum. Maximum comes before minimum. Numbers are written with a decimal point in any
+        /// locale, since a comma would split the field.
         /// </summary>
         private string GenerateSignalLine(int no, CANMessageSetting message, CANSignalSetting signal)
         {
@@ -92,13 +101,13 @@ namespace MelviRix.Device.CAN
             components.Add(signal.BitSize.ToString());
             components.Add(((int)signal.ValueType).ToString());
             components.Add(((int)signal.EndianType).ToString());
-            components.Add(signal.Factor.ToString());
-            components.Add(signal.Offset.ToString());
+            components.Add(signal.Factor.ToString(CultureInfo.InvariantCulture));
+            components.Add(signal.Offset.ToString(CultureInfo.InvariantCulture));
             components.Add(message.MessageName);
             components.Add(signal.SignalName);
             components.Add(ConvertUnit(signal.Unit));
-            components.Add(signal.Maximum.ToString());
-            components.Add(signal.Minimum.ToString());
+            components.Add(signal.Maximum.ToString(CultureInfo.InvariantCulture));
+            components.Add(signal.Minimum.ToString(CultureInfo.InvariantCulture));
             result = string.Join(split, components.ToArray());
             return result;
         }
