@@ -1,3 +1,4 @@
+using System.ComponentModel;
 using System.Text;
 using System.Windows;
 using System.Windows.Controls;
@@ -8,7 +9,7 @@ namespace MelviRix.Message
     /// <summary>
     /// MessagePanel.xaml에 대한 상호 작용 논리
     /// </summary>
-    public partial class MessagePanel : UserControl
+    public partial class MessagePanel : UserControl, INotifyPropertyChanged
     {
         public MessageType MsgType { get; private set; }
         public string Message { get; private set; }
@@ -73,7 +74,25 @@ namespace MelviRix.Message
         {
             get { return IsOptionVisible == true ? Visibility.Visible : Visibility.Collapsed; }
         }
-        public bool IsOptionVisible { get; set; }
+        /// <summary>
+        /// Callers set this after the constructor has bound the panel, so the checkbox's bound
+        /// OptionVisibility is told of each change.
+        /// </summary>
+        public bool IsOptionVisible
+        {
+            get { return isOptionVisible; }
+            set
+            {
+                isOptionVisible = value;
+                if (PropertyChanged != null)
+                {
+                    PropertyChanged(this, new PropertyChangedEventArgs("OptionVisibility"));
+                }
+            }
+        }
+        private bool isOptionVisible;
+
+        public event PropertyChangedEventHandler PropertyChanged;
 
         public MessagePanel(MessageType type, string message)
         {
