@@ -95,11 +95,15 @@ namespace MelviRix.Log
 
         }
         /// <summary>
-        /// Call before exit; entries below both thresholds otherwise stay in memory.
+        /// Call before exit; entries below both thresholds otherwise stay in memory. It takes the
+        /// same lock as the writers, since it may run beside them.
         /// </summary>
         public void FinalizeLog()
         {
-            FlushLog();
+            lock (logQueue)
+            {
+                FlushLog();
+            }
         }
         public static LogWriter Instance
         {
