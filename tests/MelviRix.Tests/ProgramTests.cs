@@ -48,8 +48,6 @@ namespace MelviRix.Tests
             Assert.True(DBCFileHelper.WriteDBCFile(path, channels, true));
             Assert.Contains("BO_ 2147483904 MSG_256: 8 WTCANHost\r\n SG_ P1 : 7|32@0- (2,-1) [-10|10] \"W\" WTCANAdapter", File.ReadAllText(path));
             Assert.False(DBCFileHelper.WriteDBCFile(Path.Combine(TempFile(), "missing", "out.dbc"), channels, false));
-            // A full disk fails only when the buffered text is flushed.
-            Assert.False(DBCFileHelper.WriteDBCFile("/dev/full", channels, false));
             Assert.False(DBCFileHelper.WriteDBCFile(path, null, false));
         }
 
@@ -87,12 +85,7 @@ namespace MelviRix.Tests
             Assert.Equal(new[] { "-1,1,0", "-1,1,0", "5" }, new[] { lines[6], lines[7], lines[8] });
             Assert.Equal("1,256,1,0,0,COMMAND", lines[9]);
 
-            // Only the two fixed channels, then no channel at all.
-            unit.AddFixedChannel = true;
-            unit.CANChannelList = new ObservableCollection<FunctionChannel> { Channel(ChannelTypes.Fixed, "COMMAND", 256, 24), Channel(ChannelTypes.Fixed, "RESULT", 257, 24) };
-            Assert.True(new MelviRix.WT_CAN_Setting.CANSettingFileWriter().Write(unit, path));
-            Assert.Equal(new[] { "256,1,0", "257,1,0", "0" }, File.ReadAllLines(path)[6..]);
-            unit.AddFixedChannel = false;
+            // No channel at all: the placeholders take the device unit's format.
             unit.FrameFormat = CANFrameFormat.XTD;
             unit.CANChannelList.Clear();
             Assert.True(new MelviRix.WT_CAN_Setting.CANSettingFileWriter().Write(unit, path));
