@@ -204,7 +204,7 @@ namespace MelviRix.Log
         {
             while (logQueue.Count > 0)
             {
-                var date_log = logQueue.Dequeue();
+                var queuedLog = logQueue.Dequeue();
 
                 // The file name comes from each entry's own date, not today's, so entries queued
                 // before midnight still land in that day's file. logDir is joined without a
@@ -213,11 +213,11 @@ namespace MelviRix.Log
                 string logFilePath = logDir;
                 if (softwareName.Length > 0)
                 {
-                    logFilePath += (softwareName + "_" + date_log.LogDate + "_" + logFile);
+                    logFilePath += (softwareName + "_" + queuedLog.LogDate + "_" + logFile);
                 }
                 else
                 { 
-                    logFilePath += (date_log.LogDate + "_" + logFile);
+                    logFilePath += (queuedLog.LogDate + "_" + logFile);
                 }
 
                 try
@@ -228,7 +228,7 @@ namespace MelviRix.Log
                     {
                         using (StreamWriter writer = new StreamWriter(fstream))
                         {
-                            string msg = date_log.GetMessage();
+                            string msg = queuedLog.GetMessage();
                             writer.WriteLine(msg);
                         }
                     }

@@ -1118,33 +1118,33 @@ namespace MelviRix.WT_CAN_Setting {
         /// <returns></returns>
         private bool IsChannelSelected(ChannelBase channel) {
             bool result = false;
-            int num = -1;
+            int buttonBit = -1;
             switch (channel.ChannelType) {
                 case ChannelTypes.Element:
                     // "3" maps to bit 2. A SecondaryParameter that is not a number throws here.
-                    num = int.Parse(channel.SecondaryParameter) - 1;
+                    buttonBit = int.Parse(channel.SecondaryParameter) - 1;
                     break;
                 case ChannelTypes.Sigma:
                     switch (channel.SecondaryParameter) {
                         case "SIGMA":
-                            num = 7;
+                            buttonBit = 7;
                             break;
                         case "SIGMB":
-                            num = 8;
+                            buttonBit = 8;
                             break;
                         case "SIGMC":
-                            num = 9;
+                            buttonBit = 9;
                             break;
                         default:
                             break;
                     }
                     break;
                 case ChannelTypes.Other:
-                    num = 10;
+                    buttonBit = 10;
                     break;
                 case ChannelTypes.Motor:
                     // Motor "1" maps to bit 11 and "4" to bit 14.
-                    num = int.Parse(channel.SecondaryParameter) + 11 - 1;
+                    buttonBit = int.Parse(channel.SecondaryParameter) + 11 - 1;
                     break;
                 case ChannelTypes.None:
                     break;
@@ -1154,7 +1154,7 @@ namespace MelviRix.WT_CAN_Setting {
                     break;
             }
 
-            if (((deviceUnit.ButtonVisible >> num) & 0x0001) == 0x0001 && ((deviceUnit.ButtonSelected >> num) & 0x0001) == 0x0001) {
+            if (((deviceUnit.ButtonVisible >> buttonBit) & 0x0001) == 0x0001 && ((deviceUnit.ButtonSelected >> buttonBit) & 0x0001) == 0x0001) {
                 result = true;
             }
             return result;
@@ -1366,36 +1366,36 @@ namespace MelviRix.WT_CAN_Setting {
         /// <returns></returns>
         private bool IsCANChannelInvalid(ChannelBase channel, bool checkSelected = true) {
             bool result = false;
-            int num = -1;
-            // Fixed and None entries keep num at -1 and are never reported invalid, so fixed rows
-            // survive every check.
+            int buttonBit = -1;
+            // Fixed and None entries keep buttonBit at -1 and are never reported invalid, so fixed
+            // rows survive every check.
             if (channel.ChannelType == ChannelTypes.Element) {
-                num = int.Parse(channel.SecondaryParameter) - 1;
+                buttonBit = int.Parse(channel.SecondaryParameter) - 1;
             }
             else if (channel.ChannelType == ChannelTypes.Sigma) {
                 if (channel.SecondaryParameter == "SIGMA") {
-                    num = 7;
+                    buttonBit = 7;
                 }
                 else if (channel.SecondaryParameter == "SIGMB") {
-                    num = 8;
+                    buttonBit = 8;
                 }
                 else if (channel.SecondaryParameter == "SIGMC") {
-                    num = 9;
+                    buttonBit = 9;
                 }
             }
             else if (channel.ChannelType == ChannelTypes.Other) {
-                num = 10;
+                buttonBit = 10;
             }
             else if (channel.ChannelType == ChannelTypes.Motor) {
-                num = int.Parse(channel.SecondaryParameter) + 11 - 1;
+                buttonBit = int.Parse(channel.SecondaryParameter) + 11 - 1;
             }
 
             // A hidden group always makes the entry invalid. A deselected group does so only when
             // checkSelected is true.
-            if (num != -1 && ((deviceUnit.ButtonVisible >> num) & 0x0001) == 0x0000) {
+            if (buttonBit != -1 && ((deviceUnit.ButtonVisible >> buttonBit) & 0x0001) == 0x0000) {
                 result = true;
             }
-            if (num != -1 && checkSelected && ((deviceUnit.ButtonSelected >> num) & 0x0001) == 0x0000) {
+            if (buttonBit != -1 && checkSelected && ((deviceUnit.ButtonSelected >> buttonBit) & 0x0001) == 0x0000) {
                 result = true;
             }
             return result;
@@ -1575,12 +1575,12 @@ namespace MelviRix.WT_CAN_Setting {
                 if (dragInfoSource.Name != "dgFunctionChannelList" || targetSource.Name != "dgFunctionChannelList") {
                     List<ChannelBase> channels = new List<ChannelBase>();
                     if (dropInfo.Data is ChannelBase) {
-                        ChannelBase selectScrewChannelModel = dropInfo.Data as ChannelBase;
-                        channels.Add(selectScrewChannelModel);
+                        ChannelBase draggedChannel = dropInfo.Data as ChannelBase;
+                        channels.Add(draggedChannel);
                     }
                     else {
-                        List<object> selectScrewChannelModels = dropInfo.Data as List<object>;
-                        foreach (var item in selectScrewChannelModels) {
+                        List<object> draggedItems = dropInfo.Data as List<object>;
+                        foreach (var item in draggedItems) {
                             ChannelBase channel = item as ChannelBase;
                             channels.Add(channel);
                         }
@@ -1660,17 +1660,17 @@ namespace MelviRix.WT_CAN_Setting {
         }
 
         private void DropFromFunctionToChannel(IDropInfo dropInfo) {
-            List<object> checkOrderList = new List<object>();
+            List<object> emptyData = new List<object>();
             ObservableCollection<ChannelBase> channelList = new ObservableCollection<ChannelBase>();
             if (dropInfo.Data is ChannelBase) {
-                ChannelBase selectScrewChannelModel = dropInfo.Data as ChannelBase;
-                channelList.Add(selectScrewChannelModel);
+                ChannelBase draggedChannel = dropInfo.Data as ChannelBase;
+                channelList.Add(draggedChannel);
             }
             else {
-                var checkOrderModels = dropInfo.Data as List<object>;
-                foreach (var item in checkOrderModels) {
-                    ChannelBase checkColumnModel = item as ChannelBase;
-                    channelList.Add(checkColumnModel);
+                var draggedItems = dropInfo.Data as List<object>;
+                foreach (var item in draggedItems) {
+                    ChannelBase channel = item as ChannelBase;
+                    channelList.Add(channel);
                 }
             }
 
@@ -1678,7 +1678,7 @@ namespace MelviRix.WT_CAN_Setting {
             // The dragged data is then replaced with an empty list before the default handler
             // runs, since the entries are already in place.
             AddCANChannel(channelList, dropInfo.UnfilteredInsertIndex);
-            (dropInfo as DropInfo).Data = checkOrderList;
+            (dropInfo as DropInfo).Data = emptyData;
             GongSolutions.Wpf.DragDrop.DragDrop.DefaultDropHandlerM.Drop(dropInfo);
             UpdateCANChannelParameter();
             UpdateFunctionViewChannel();
@@ -1705,9 +1705,9 @@ namespace MelviRix.WT_CAN_Setting {
             else {
                 var functionChannelList = dropInfo.Data as List<object>;
                 foreach (var item in functionChannelList) {
-                    FunctionChannel checkColumnModel = item as FunctionChannel;
-                    if (checkColumnModel.ChannelType != ChannelTypes.Fixed) {
-                        channelList.Add(checkColumnModel);
+                    FunctionChannel channel = item as FunctionChannel;
+                    if (channel.ChannelType != ChannelTypes.Fixed) {
+                        channelList.Add(channel);
                     }
                 }
             }

@@ -236,7 +236,7 @@ namespace  MelviRix.WT_CAN_Setting
                 if(writer.Write(deviceUnit, AppHelper.GetCANSettingFilePath()))
                 {
                     progressFunc(0);//開始傳送
-                    CANErrorCode cAdaperterResult = CANErrorCode.Success;
+                    CANErrorCode adapterResult = CANErrorCode.Success;
                     configurator = new CANAdapterConfigurator();
                     configurator.Connect(CANAdapter.CommSetting.IP);
 
@@ -258,13 +258,13 @@ namespace  MelviRix.WT_CAN_Setting
 
                     if(!success)
                     {
-                        cAdaperterResult = CANErrorCode.NoAuth;
+                        adapterResult = CANErrorCode.NoAuth;
                     }
 
 
                     // The flash is erased only for a licensed adapter. The 1 s wait after it
                     // happens in either case.
-                    if(cAdaperterResult == CANErrorCode.Success)
+                    if(adapterResult == CANErrorCode.Success)
                     {
                         configurator.EraseDisk();
                     }
@@ -291,7 +291,7 @@ namespace  MelviRix.WT_CAN_Setting
 
 
                     //加上授權碼
-                    if(cAdaperterResult == CANErrorCode.Success)
+                    if(adapterResult == CANErrorCode.Success)
                     {
                         string canSettingFilePath = AppHelper.GetCANSettingFilePath();
                         // The serial goes into a temp copy that keeps the settings file's name, so
@@ -305,55 +305,55 @@ namespace  MelviRix.WT_CAN_Setting
                             File.Delete(tempFilePath);
                         File.WriteAllLines(tempFilePath, lines);
 
-                        cAdaperterResult = configurator.WriteFile(tempFilePath);
+                        adapterResult = configurator.WriteFile(tempFilePath);
                         File.Delete(tempFilePath);
                     }
 
-                    if(cAdaperterResult == CANErrorCode.Success)
+                    if(adapterResult == CANErrorCode.Success)
                     {
                     //先上傳設定檔
                         progressFunc(35);//傳完設定檔等1秒
                         Thread.Sleep(1000);
                     }
 
-                    if(cAdaperterResult == CANErrorCode.Success)
+                    if(adapterResult == CANErrorCode.Success)
                     {
-                        cAdaperterResult = configurator.WriteFile(autoExecFilePath);
+                        adapterResult = configurator.WriteFile(autoExecFilePath);
                         progressFunc(60);//傳完autoexec.bat 等1秒
                         Thread.Sleep(1000);
                     }
 
-                    if(cAdaperterResult == CANErrorCode.Success)
+                    if(adapterResult == CANErrorCode.Success)
                     {
-                        cAdaperterResult = configurator.WriteFile(canExecFilePath);
+                        adapterResult = configurator.WriteFile(canExecFilePath);
                         progressFunc(100);//傳送MBT00.EXE 開啟程式
                     }
 
                     // If an upload reported EraseFailed, the flash is erased again and all three
                     // files are resent, with 1 s pauses between steps.
-                    if(cAdaperterResult == CANErrorCode.EraseFailed)
+                    if(adapterResult == CANErrorCode.EraseFailed)
                     {
                         Thread.Sleep(1000);
                         configurator.EraseDisk();
                         Thread.Sleep(1000);
-                        cAdaperterResult = configurator.WriteFile(AppHelper.GetCANSettingFilePath());
-                        if(cAdaperterResult == CANErrorCode.Success)
+                        adapterResult = configurator.WriteFile(AppHelper.GetCANSettingFilePath());
+                        if(adapterResult == CANErrorCode.Success)
                         {
                             Thread.Sleep(1000);
                         }
-                        if(cAdaperterResult == CANErrorCode.Success)
+                        if(adapterResult == CANErrorCode.Success)
                         {
-                            cAdaperterResult = configurator.WriteFile(autoExecFilePath);
+                            adapterResult = configurator.WriteFile(autoExecFilePath);
                             Thread.Sleep(1000);
                         }
-                        if(cAdaperterResult == CANErrorCode.Success)
+                        if(adapterResult == CANErrorCode.Success)
                         {
-                            cAdaperterResult = configurator.WriteFile(canExecFilePath);
+                            adapterResult = configurator.WriteFile(canExecFilePath);
                         }
                     }
 
                     configurator.Disconnect();
-                    result = ConvertErrorCode(cAdaperterResult);
+                    result = ConvertErrorCode(adapterResult);
                 }
                 else
                 {

@@ -248,28 +248,28 @@ namespace MelviRix.WT_CAN_Setting
             get { return _uint; }
             set
             {
-                string uint1 = value;
+                string unit = value;
                 // Null and empty units are stored as given, with no truncation or quote removal.
-                if (uint1 != null && uint1.Length > 0)
+                if (unit != null && unit.Length > 0)
                 {
                     // The 32-character cut comes before quote removal, so a unit containing quotes
                     // can end up shorter than 32. Example: "kW" with its quotes becomes kW.
-                    if (uint1.Length > 32)
+                    if (unit.Length > 32)
                     {
-                        uint1 = uint1.Substring(0, 32);
+                        unit = unit.Substring(0, 32);
                     }
                     // ダブルクォート削除
-                    string uint2 = "";
-                    for(int i = 0; i < uint1.Length; i++)
+                    string unquotedUnit = "";
+                    for(int i = 0; i < unit.Length; i++)
                     {
-                        if(uint1[i] != '"')
+                        if(unit[i] != '"')
                         {
-                            uint2 += (uint1[i].ToString());
+                            unquotedUnit += (unit[i].ToString());
                         }
                     }
-                    uint1 = uint2;
+                    unit = unquotedUnit;
                 }
-                _uint = uint1;
+                _uint = unit;
                 OnPropertyChanged("Uint");
             }
         }

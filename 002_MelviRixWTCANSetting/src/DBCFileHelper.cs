@@ -72,14 +72,14 @@ namespace MelviRix.WT_CAN_Setting
         private static void GenerateDBCContent(ObservableCollection<FunctionChannel> channelList, Boolean addFixedChannel, out StringBuilder strFront, out StringBuilder strBO, out StringBuilder strSIG)
         {
             String strHost = "WTCANHost";
-            String strAdater = "WTCANAdapter";
+            String strAdapter = "WTCANAdapter";
             strFront = new StringBuilder();
             strBO = new StringBuilder();
             strSIG = new StringBuilder();
 
             strFront.Append("VERSION \"\"\r\n\r\n\r\n");
             strFront.Append("NS_ : \r\n\tNS_DESC_\r\n\tCM_\r\n\tBA_DEF_\r\n\tBA_\r\n\tVAL_\r\n\tCAT_DEF_\r\n\tCAT_\r\n\tFILTER\r\n\tBA_DEF_DEF_\r\n\tEV_DATA_\r\n\tENVVAR_DATA_\r\n\tSGTYPE_\r\n\tSGTYPE_VAL_\r\n\tBA_DEF_SGTYPE_\r\n\tBA_SGTYPE_\r\n\tSIG_TYPE_REF_\r\n\tVAL_TABLE_\r\n\tSIG_GROUP_\r\n\tSIG_VALTYPE_\r\n\tSIGTYPE_VALTYPE_\r\n\tBO_TX_BU_\r\n\tBA_DEF_REL_\r\n\tBA_REL_\r\n\tBA_DEF_DEF_REL_\r\n\tBU_SG_REL_\r\n\tBU_EV_REL_\r\n\tBU_BO_REL_\r\n\tSG_MUL_VAL_\r\n\r\nBS_:\r\n\r\n");
-            strFront.Append("BU_: " + strHost + " " + strAdater + " \r\n\r\n");
+            strFront.Append("BU_: " + strHost + " " + strAdapter + " \r\n\r\n");
 
             // 构建DBCBO内容
             for (int i = 0; i < channelList.Count; i++)
@@ -112,30 +112,30 @@ namespace MelviRix.WT_CAN_Setting
                 }
 
                 // 设置发送和接收
-                String IstxStr;
-                String IsrxStr;
+                String strTx;
+                String strRx;
                 // With addFixedChannel, only the first channel is sent from host to adapter. Every
                 // other channel goes from adapter to host.
                 if (addFixedChannel && (i == 0))
                 {
-                    IstxStr = strHost;
-                    IsrxStr = strAdater;
+                    strTx = strHost;
+                    strRx = strAdapter;
                 }
                 else
                 {
-                    IstxStr = strAdater;
-                    IsrxStr = strHost;
+                    strTx = strAdapter;
+                    strRx = strHost;
                 }
 
                 // 生成DBC文件内容
                 if ((i == 0) || (channelList[i - 1].MessageID !=channelList[i].MessageID))
                 {
                     // Every message is declared with a data length of 8 bytes.
-                    strBO.Append("\r\nBO_ " + messageID + " " + channelList[i].MsgName + ": 8 " + IstxStr + "\r\n");
+                    strBO.Append("\r\nBO_ " + messageID + " " + channelList[i].MsgName + ": 8 " + strTx + "\r\n");
                 }
                 strBO.Append(" SG_ " + channelList[i].SingleName + " : " + startBit + "|" + channelList[i].BitCount + "@");
                 strBO.Append(channelList[i].EndianType + strValueType + " (" + channelList[i].Factor + "," + channelList[i].Offset + ") [");
-                strBO.Append(channelList[i].ScaleMin + "|" + channelList[i].ScaleMax + "] \"" + channelList[i].Uint + "\" " + IsrxStr + "\r\n");
+                strBO.Append(channelList[i].ScaleMin + "|" + channelList[i].ScaleMax + "] \"" + channelList[i].Uint + "\" " + strRx + "\r\n");
 
                 // 生成DBCSIG内容
                 switch (channelList[i].ValueType)

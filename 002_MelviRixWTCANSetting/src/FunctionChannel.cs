@@ -56,26 +56,26 @@ namespace MelviRix.WT_CAN_Setting
             HarmonicEnable = channel.HarmonicEnable;
             ParameterEx = channel.ParameterEx;
             ParameterExEnable = channel.ParameterExEnable;
-            String str10 = "";
+            String toolTip = "";
             switch (channel.ChannelType)
             {
                 case ChannelTypes.Element:
-                    str10 = channel.ChannelType.ToString() + channel.SecondaryParameter;
+                    toolTip = channel.ChannelType.ToString() + channel.SecondaryParameter;
                     break;
                 case ChannelTypes.Sigma:
                     // For Sigma only the single character at index 4 of SecondaryParameter is
                     // appended, so that value must be at least 5 characters long or Substring
                     // throws. For example, "abcdeX" gives the tooltip "Sigmae".
-                    str10 = channel.ChannelType.ToString() + channel.SecondaryParameter.Substring(4, 1);
+                    toolTip = channel.ChannelType.ToString() + channel.SecondaryParameter.Substring(4, 1);
                     break;
                 case ChannelTypes.Other:
-                    str10 = channel.ChannelType.ToString();
+                    toolTip = channel.ChannelType.ToString();
                     break;
                 case ChannelTypes.Motor:
-                    str10 = channel.ChannelType.ToString() + channel.SecondaryParameter;
+                    toolTip = channel.ChannelType.ToString() + channel.SecondaryParameter;
                     break;
             }
-            DispToolTip = str10;
+            DispToolTip = toolTip;
         }
 
         /// <summary>

@@ -112,14 +112,14 @@ namespace MelviRix.WT_CAN_Setting
         {
             get
             {
-                int num1 = 0;
+                int motorIndex = 0;
                 // Motor numbers are 1-based, and 0 or below maps to the first item. For example,
                 // Motor1Num 3 reads motorItems[2]. A number larger than the item count throws.
                 if (deviceUnit.Motor1Num > 0)
                 {
-                    num1 = deviceUnit.Motor1Num - 1;
+                    motorIndex = deviceUnit.Motor1Num - 1;
                 }
-                return ProjectSettingPanel.motorItems[num1];
+                return ProjectSettingPanel.motorItems[motorIndex];
             }
         }
 
@@ -127,12 +127,12 @@ namespace MelviRix.WT_CAN_Setting
         {
             get
             {
-                int num2 = 0;
+                int motorIndex = 0;
                 if (deviceUnit.Motor2Num > 0)
                 {
-                    num2 = deviceUnit.Motor2Num - 1;
+                    motorIndex = deviceUnit.Motor2Num - 1;
                 }
-                return ProjectSettingPanel.motorItems[num2];
+                return ProjectSettingPanel.motorItems[motorIndex];
             }
         }
 

@@ -443,14 +443,14 @@ namespace MelviRix.WT_CAN_Setting
                 if (cANChannelValid == CANChannelValidType.AllValid)
                 {
                     ObservableCollection<FunctionChannel> CANChannelList = DeviceConfigFile.deviceUnitSave.DeviceUnit.CANChannelList;
-                    System.Windows.Forms.SaveFileDialog saveFileDlgDlg = new System.Windows.Forms.SaveFileDialog();
-                    saveFileDlgDlg.Filter = Resource.IDS_DBCFileFilter;
+                    System.Windows.Forms.SaveFileDialog saveFileDlg = new System.Windows.Forms.SaveFileDialog();
+                    saveFileDlg.Filter = Resource.IDS_DBCFileFilter;
                     //---------------------------------------------
-                    if (saveFileDlgDlg.ShowDialog() == System.Windows.Forms.DialogResult.OK)
+                    if (saveFileDlg.ShowDialog() == System.Windows.Forms.DialogResult.OK)
                     {
                         // Cancelling the save dialog writes nothing. The fixed-channel flag of the
                         // project is passed through so the file matches the project.
-                        bool isSuccessOpen = DBCFileHelper.WriteDBCFile(saveFileDlgDlg.FileName, CANChannelList, DeviceConfigFile.deviceUnitSave.DeviceUnit.AddFixedChannel);
+                        bool isSuccessOpen = DBCFileHelper.WriteDBCFile(saveFileDlg.FileName, CANChannelList, DeviceConfigFile.deviceUnitSave.DeviceUnit.AddFixedChannel);
                         if (isSuccessOpen == false)
                         {
                             MessageDialog.ShowError(Application.Current.MainWindow, ErrorCode.ID3011_DBCWriteFail);
@@ -775,15 +775,15 @@ namespace MelviRix.WT_CAN_Setting
             if (DeviceConfigFile.deviceUnitSave != null &&
                 DeviceConfigFile.deviceUnitSave.DeviceUnit != null)
             {
-                System.Windows.Forms.SaveFileDialog saveFileDlgDlg = new System.Windows.Forms.SaveFileDialog();
-                saveFileDlgDlg.Filter = Resource.IDS_ProjectFileFilter;
-                if (saveFileDlgDlg.ShowDialog() == System.Windows.Forms.DialogResult.OK)
+                System.Windows.Forms.SaveFileDialog saveFileDlg = new System.Windows.Forms.SaveFileDialog();
+                saveFileDlg.Filter = Resource.IDS_ProjectFileFilter;
+                if (saveFileDlg.ShowDialog() == System.Windows.Forms.DialogResult.OK)
                 {
                     string json;
                     DeviceConfigFile.deviceUnitSave.ObjectToJsonString(out json);
                     // Save As writes only to the chosen path; a later Save still goes through the
                     // no-path overload.
-                    if (!DeviceConfigFile.WriteDeviceConfig(json, saveFileDlgDlg.FileName))
+                    if (!DeviceConfigFile.WriteDeviceConfig(json, saveFileDlg.FileName))
                     {
                         MessageDialog.ShowError(Application.Current.MainWindow, ErrorCode.WriteFileFail);
                     }
