@@ -546,7 +546,7 @@ namespace MelviRix.WT_CAN_Setting {
             get {
                 // When enabled, the two fixed rows occupy indexes 0 and 1.
                 if (AddFixedChannel) {
-                    return 2;
+                    return DeviceUnit.fixedConfigCount;
                 }
 
                 return 0;
@@ -951,7 +951,7 @@ namespace MelviRix.WT_CAN_Setting {
             // At least two FixedConfigList entries are required. The first is the send command at
             // StartAddress and the second the readback at StartAddress + 1; inserting at 0 and 1
             // keeps them at the head of the list.
-            if (deviceUnit.FixedConfigList != null && deviceUnit.FixedConfigList.Count >= 2) {
+            if (deviceUnit.FixedConfigList != null && deviceUnit.FixedConfigList.Count >= DeviceUnit.fixedConfigCount) {
                 FunctionChannel send = new FunctionChannel(deviceUnit.FixedConfigList[0]);
                 send.MessageID = deviceUnit.StartAddress;
                 send.StartBit = 0;
@@ -1127,24 +1127,24 @@ namespace MelviRix.WT_CAN_Setting {
                 case ChannelTypes.Sigma:
                     switch (channel.SecondaryParameter) {
                         case "SIGMA":
-                            buttonBit = 7;
+                            buttonBit = DeviceUnit.sigmaStart;
                             break;
                         case "SIGMB":
-                            buttonBit = 8;
+                            buttonBit = DeviceUnit.sigmaStart + 1;
                             break;
                         case "SIGMC":
-                            buttonBit = 9;
+                            buttonBit = DeviceUnit.sigmaStart + 2;
                             break;
                         default:
                             break;
                     }
                     break;
                 case ChannelTypes.Other:
-                    buttonBit = 10;
+                    buttonBit = DeviceUnit.otherStart;
                     break;
                 case ChannelTypes.Motor:
                     // Motor "1" maps to bit 11 and "4" to bit 14.
-                    buttonBit = int.Parse(channel.SecondaryParameter) + 11 - 1;
+                    buttonBit = int.Parse(channel.SecondaryParameter) + DeviceUnit.motorStart - 1;
                     break;
                 case ChannelTypes.None:
                     break;
@@ -1374,20 +1374,20 @@ namespace MelviRix.WT_CAN_Setting {
             }
             else if (channel.ChannelType == ChannelTypes.Sigma) {
                 if (channel.SecondaryParameter == "SIGMA") {
-                    buttonBit = 7;
+                    buttonBit = DeviceUnit.sigmaStart;
                 }
                 else if (channel.SecondaryParameter == "SIGMB") {
-                    buttonBit = 8;
+                    buttonBit = DeviceUnit.sigmaStart + 1;
                 }
                 else if (channel.SecondaryParameter == "SIGMC") {
-                    buttonBit = 9;
+                    buttonBit = DeviceUnit.sigmaStart + 2;
                 }
             }
             else if (channel.ChannelType == ChannelTypes.Other) {
-                buttonBit = 10;
+                buttonBit = DeviceUnit.otherStart;
             }
             else if (channel.ChannelType == ChannelTypes.Motor) {
-                buttonBit = int.Parse(channel.SecondaryParameter) + 11 - 1;
+                buttonBit = int.Parse(channel.SecondaryParameter) + DeviceUnit.motorStart - 1;
             }
 
             // A hidden group always makes the entry invalid. A deselected group does so only when

@@ -80,16 +80,16 @@ namespace MelviRix.WT_CAN_Setting
                 // The first two channels are written as fixed only when AddFixedChannel is set and
                 // there are at least two channels. Otherwise two placeholder lines with ID -1 are
                 // built from channel 0, or from the device unit's format for an empty list.
-                if (deviceUnit.AddFixedChannel && channelList.Count >= 2)
+                if (deviceUnit.AddFixedChannel && channelList.Count >= DeviceUnit.fixedConfigCount)
                 {
-                    for (int i = 0; i < 2; i++)
+                    for (int i = 0; i < DeviceUnit.fixedConfigCount; i++)
                     {
                         output += GenerateSettingSignalLine(channelList[i], channelList[i].MessageID) + "\r\n";
                     }
                 }
                 else//add dummy fixed channels
                 {
-                    for (int i = 0; i < 2; i++)
+                    for (int i = 0; i < DeviceUnit.fixedConfigCount; i++)
                     {
                         output += GenerateSettingSignalLine(channelList.Count > 0 ? channelList[0] : new ChannelBase { FrameFormat = deviceUnit.FrameFormat, EndianType = deviceUnit.EndianType }, -1) + "\r\n";
                     }
@@ -102,7 +102,7 @@ namespace MelviRix.WT_CAN_Setting
 
             // With AddFixedChannel, signals start at the third channel. For example, 5 channels
             // give a count of 3, numbered 1 to 3. Without it, every channel is listed from 0.
-            for (int i = deviceUnit.AddFixedChannel == true ? 2 : 0; channelList != null && i < channelList.Count; i++)
+            for (int i = deviceUnit.AddFixedChannel == true ? DeviceUnit.fixedConfigCount : 0; channelList != null && i < channelList.Count; i++)
             {
                 string signalLine = GenerateSignalLine(++messageNo, channelList[i]);
                 output += signalLine + "\r\n";
