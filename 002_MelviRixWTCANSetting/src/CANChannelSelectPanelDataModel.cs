@@ -1458,7 +1458,7 @@ namespace MelviRix.WT_CAN_Setting {
             if (deviceUnit != null) {
                 // Example: BaudeRate 500000 and ScanInterval 100 give 5 × 2 × 50 = 500. The cast
                 // truncates, so 125000 and 50 give 1.25 × 1 × 50 = 62.
-                maxCount = (int)((((double)deviceUnit.BaudeRate / 100000) * ((double)deviceUnit.ScanInterval / 50)) * 50);
+                maxCount = (int)(((deviceUnit.BaudeRate / 100000) * ((double)deviceUnit.ScanInterval / 50)) * 50);
                 if (AddFixedChannel) {
                     // With fixed rows on, the count is rounded down to even: 63 becomes 62.
                     maxCount = maxCount - (maxCount % 2);

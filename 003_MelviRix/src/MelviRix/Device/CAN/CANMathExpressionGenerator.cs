@@ -40,7 +40,7 @@ namespace MelviRix.Device.CAN
             {
                 mathExpression = GetCommChannel(startOriginalChannelIndex) +
                     "/" + GeneratePowerStatement(CommBitsLength - endOriginalChannelBit - 1) +
-                    GenerateMODStatement((GeneratePowerStatement(bitCount)));
+                    GenerateMODStatement(GeneratePowerStatement(bitCount));
             }
 
             // Example: startByte 3, startBit 4, bitCount 16 starts at bit 28 of RC1 and ends at
@@ -89,8 +89,7 @@ namespace MelviRix.Device.CAN
             int remainderValue = bitCount % ByteSize;
             string byteConstName = byteCount == 0 ? "K10" : "K" + byteCount.ToString();
             string remainderConstName = remainderValue == 0 ? "K10" : "K" + remainderValue.ToString();
-            string powerConstName = string.Empty;
-            powerConstName = "(" + byteConstName + "*K8+" + remainderConstName + ")";
+            string powerConstName = "(" + byteConstName + "*K8+" + remainderConstName + ")";
 
             return "(K2**" + powerConstName + ")";
         }
