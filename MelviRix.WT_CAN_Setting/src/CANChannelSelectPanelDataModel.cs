@@ -53,8 +53,8 @@ namespace MelviRix.WT_CAN_Setting {
                 // ButtonVisible and ButtonSelected share one bit layout: bits 0–6 are element
                 // groups 1–7, bits 7–9 Sigma A–C, bit 10 Other, bits 11–14 Motor 1–4. Other has a
                 // selection bit but no visibility property.
-                int convert = deviceUnit.ButtonVisible & 0x0001;
-                if (convert == 0x0001) {
+                int bit = deviceUnit.ButtonVisible & 0x0001;
+                if (bit == 0x0001) {
                     return Visibility.Visible;
                 }
                 return Visibility.Collapsed;
@@ -66,8 +66,8 @@ namespace MelviRix.WT_CAN_Setting {
         /// </summary>
         public Visibility IsElement2Visible {
             get {
-                int convert = (deviceUnit.ButtonVisible & 0x0002) >> 1;
-                if (convert == 0x0001) {
+                int bit = (deviceUnit.ButtonVisible & 0x0002) >> 1;
+                if (bit == 0x0001) {
                     return Visibility.Visible;
                 }
                 return Visibility.Collapsed;
@@ -79,8 +79,8 @@ namespace MelviRix.WT_CAN_Setting {
         /// </summary>
         public Visibility IsElement3Visible {
             get {
-                int convert = (deviceUnit.ButtonVisible & 0x0004) >> 2;
-                if (convert == 0x0001) {
+                int bit = (deviceUnit.ButtonVisible & 0x0004) >> 2;
+                if (bit == 0x0001) {
                     return Visibility.Visible;
                 }
                 return Visibility.Collapsed;
@@ -92,8 +92,8 @@ namespace MelviRix.WT_CAN_Setting {
         /// </summary>
         public Visibility IsElement4Visible {
             get {
-                int convert = (deviceUnit.ButtonVisible & 0x0008) >> 3;
-                if (convert == 0x0001) {
+                int bit = (deviceUnit.ButtonVisible & 0x0008) >> 3;
+                if (bit == 0x0001) {
                     return Visibility.Visible;
                 }
                 return Visibility.Collapsed;
@@ -105,8 +105,8 @@ namespace MelviRix.WT_CAN_Setting {
         /// </summary>
         public Visibility IsElement5Visible {
             get {
-                int convert = (deviceUnit.ButtonVisible & 0x0010) >> 4;
-                if (convert == 0x0001) {
+                int bit = (deviceUnit.ButtonVisible & 0x0010) >> 4;
+                if (bit == 0x0001) {
                     return Visibility.Visible;
                 }
                 return Visibility.Collapsed;
@@ -118,8 +118,8 @@ namespace MelviRix.WT_CAN_Setting {
         /// </summary>
         public Visibility IsElement6Visible {
             get {
-                int convert = (deviceUnit.ButtonVisible & 0x0020) >> 5;
-                if (convert == 0x0001) {
+                int bit = (deviceUnit.ButtonVisible & 0x0020) >> 5;
+                if (bit == 0x0001) {
                     return Visibility.Visible;
                 }
                 return Visibility.Collapsed;
@@ -131,8 +131,8 @@ namespace MelviRix.WT_CAN_Setting {
         /// </summary>
         public Visibility IsElement7Visible {
             get {
-                int convert = (deviceUnit.ButtonVisible & 0x0040) >> 6;
-                if (convert == 0x0001) {
+                int bit = (deviceUnit.ButtonVisible & 0x0040) >> 6;
+                if (bit == 0x0001) {
                     return Visibility.Visible;
                 }
                 return Visibility.Collapsed;
@@ -144,8 +144,8 @@ namespace MelviRix.WT_CAN_Setting {
         /// </summary>
         public Visibility IsSigmaAVisible {
             get {
-                int convert = (deviceUnit.ButtonVisible & 0x0080) >> 7;
-                if (convert == 0x0001) {
+                int bit = (deviceUnit.ButtonVisible & 0x0080) >> 7;
+                if (bit == 0x0001) {
                     return Visibility.Visible;
                 }
                 return Visibility.Collapsed;
@@ -157,8 +157,8 @@ namespace MelviRix.WT_CAN_Setting {
         /// </summary>
         public Visibility IsSigmaBVisible {
             get {
-                int convert = (deviceUnit.ButtonVisible & 0x0100) >> 8;
-                if (convert == 0x0001) {
+                int bit = (deviceUnit.ButtonVisible & 0x0100) >> 8;
+                if (bit == 0x0001) {
                     return Visibility.Visible;
                 }
                 return Visibility.Collapsed;
@@ -170,8 +170,8 @@ namespace MelviRix.WT_CAN_Setting {
         /// </summary>
         public Visibility IsSigmaCVisible {
             get {
-                int convert = (deviceUnit.ButtonVisible & 0x0200) >> 9;
-                if (convert == 0x0001) {
+                int bit = (deviceUnit.ButtonVisible & 0x0200) >> 9;
+                if (bit == 0x0001) {
                     return Visibility.Visible;
                 }
                 return Visibility.Collapsed;
@@ -183,8 +183,8 @@ namespace MelviRix.WT_CAN_Setting {
         /// </summary>
         public Visibility IsMotor1Visible {
             get {
-                int convert = (deviceUnit.ButtonVisible & 0x0800) >> 11;
-                if (convert == 0x0001) {
+                int bit = (deviceUnit.ButtonVisible & 0x0800) >> 11;
+                if (bit == 0x0001) {
                     return Visibility.Visible;
                 }
                 return Visibility.Collapsed;
@@ -196,8 +196,8 @@ namespace MelviRix.WT_CAN_Setting {
         /// </summary>
         public Visibility IsMotor2Visible {
             get {
-                int convert = (deviceUnit.ButtonVisible & 0x1000) >> 12;
-                if (convert == 0x0001) {
+                int bit = (deviceUnit.ButtonVisible & 0x1000) >> 12;
+                if (bit == 0x0001) {
                     return Visibility.Visible;
                 }
                 return Visibility.Collapsed;
@@ -209,8 +209,8 @@ namespace MelviRix.WT_CAN_Setting {
         /// </summary>
         public Visibility IsMotor3Visible {
             get {
-                int convert = (deviceUnit.ButtonVisible & 0x2000) >> 13;
-                if (convert == 0x0001) {
+                int bit = (deviceUnit.ButtonVisible & 0x2000) >> 13;
+                if (bit == 0x0001) {
                     return Visibility.Visible;
                 }
                 return Visibility.Collapsed;
@@ -222,8 +222,8 @@ namespace MelviRix.WT_CAN_Setting {
         /// </summary>
         public Visibility IsMotor4Visible {
             get {
-                int convert = (deviceUnit.ButtonVisible & 0x4000) >> 14;
-                if (convert == 0x0001) {
+                int bit = (deviceUnit.ButtonVisible & 0x4000) >> 14;
+                if (bit == 0x0001) {
                     return Visibility.Visible;
                 }
                 return Visibility.Collapsed;
@@ -239,8 +239,8 @@ namespace MelviRix.WT_CAN_Setting {
         /// </summary>
         public bool IsElement1Selected {
             get {
-                int convert = deviceUnit.ButtonSelected & 0x0001;
-                return convert == 0x0001;
+                int bit = deviceUnit.ButtonSelected & 0x0001;
+                return bit == 0x0001;
             }
             set {
                 if (value) {
@@ -259,8 +259,8 @@ namespace MelviRix.WT_CAN_Setting {
         /// </summary>
         public bool IsElement2Selected {
             get {
-                int convert = (deviceUnit.ButtonSelected & 0x0002) >> 1;
-                return convert == 0x0001;
+                int bit = (deviceUnit.ButtonSelected & 0x0002) >> 1;
+                return bit == 0x0001;
             }
             set {
                 if (value) {
@@ -279,8 +279,8 @@ namespace MelviRix.WT_CAN_Setting {
         /// </summary>
         public bool IsElement3Selected {
             get {
-                int convert = (deviceUnit.ButtonSelected & 0x0004) >> 2;
-                return convert == 0x0001;
+                int bit = (deviceUnit.ButtonSelected & 0x0004) >> 2;
+                return bit == 0x0001;
             }
             set {
                 if (value) {
@@ -299,8 +299,8 @@ namespace MelviRix.WT_CAN_Setting {
         /// </summary>
         public bool IsElement4Selected {
             get {
-                int convert = (deviceUnit.ButtonSelected & 0x0008) >> 3;
-                return convert == 0x0001;
+                int bit = (deviceUnit.ButtonSelected & 0x0008) >> 3;
+                return bit == 0x0001;
             }
             set {
                 if (value) {
@@ -319,8 +319,8 @@ namespace MelviRix.WT_CAN_Setting {
         /// </summary>
         public bool IsElement5Selected {
             get {
-                int convert = (deviceUnit.ButtonSelected & 0x0010) >> 4;
-                return convert == 0x0001;
+                int bit = (deviceUnit.ButtonSelected & 0x0010) >> 4;
+                return bit == 0x0001;
             }
             set {
                 if (value) {
@@ -339,8 +339,8 @@ namespace MelviRix.WT_CAN_Setting {
         /// </summary>
         public bool IsElement6Selected {
             get {
-                int convert = (deviceUnit.ButtonSelected & 0x0020) >> 5;
-                return convert == 0x0001;
+                int bit = (deviceUnit.ButtonSelected & 0x0020) >> 5;
+                return bit == 0x0001;
             }
             set {
                 if (value) {
@@ -359,8 +359,8 @@ namespace MelviRix.WT_CAN_Setting {
         /// </summary>
         public bool IsElement7Selected {
             get {
-                int convert = (deviceUnit.ButtonSelected & 0x0040) >> 6;
-                return convert == 0x0001;
+                int bit = (deviceUnit.ButtonSelected & 0x0040) >> 6;
+                return bit == 0x0001;
             }
             set {
                 if (value) {
@@ -379,8 +379,8 @@ namespace MelviRix.WT_CAN_Setting {
         /// </summary>
         public bool IsSigmaASelected {
             get {
-                int convert = (deviceUnit.ButtonSelected & 0x0080) >> 7;
-                return convert == 0x0001;
+                int bit = (deviceUnit.ButtonSelected & 0x0080) >> 7;
+                return bit == 0x0001;
             }
             set {
                 if (value) {
@@ -399,8 +399,8 @@ namespace MelviRix.WT_CAN_Setting {
         /// </summary>
         public bool IsSigmaBSelected {
             get {
-                int convert = (deviceUnit.ButtonSelected & 0x0100) >> 8;
-                return convert == 0x0001;
+                int bit = (deviceUnit.ButtonSelected & 0x0100) >> 8;
+                return bit == 0x0001;
             }
             set {
                 if (value) {
@@ -419,8 +419,8 @@ namespace MelviRix.WT_CAN_Setting {
         /// </summary>
         public bool IsSigmaCSelected {
             get {
-                int convert = (deviceUnit.ButtonSelected & 0x0200) >> 9;
-                return convert == 0x0001;
+                int bit = (deviceUnit.ButtonSelected & 0x0200) >> 9;
+                return bit == 0x0001;
             }
             set {
                 if (value) {
@@ -439,8 +439,8 @@ namespace MelviRix.WT_CAN_Setting {
         /// </summary>
         public bool IsOtherSelected {
             get {
-                int convert = (deviceUnit.ButtonSelected & 0x0400) >> 10;
-                return convert == 0x0001;
+                int bit = (deviceUnit.ButtonSelected & 0x0400) >> 10;
+                return bit == 0x0001;
             }
             set {
                 if (value) {
@@ -459,8 +459,8 @@ namespace MelviRix.WT_CAN_Setting {
         /// </summary>
         public bool IsMotor1Selected {
             get {
-                int convert = (deviceUnit.ButtonSelected & 0x0800) >> 11;
-                return convert == 0x0001;
+                int bit = (deviceUnit.ButtonSelected & 0x0800) >> 11;
+                return bit == 0x0001;
             }
             set {
                 if (value) {
@@ -479,8 +479,8 @@ namespace MelviRix.WT_CAN_Setting {
         /// </summary>
         public bool IsMotor2Selected {
             get {
-                int convert = (deviceUnit.ButtonSelected & 0x1000) >> 12;
-                return convert == 0x0001;
+                int bit = (deviceUnit.ButtonSelected & 0x1000) >> 12;
+                return bit == 0x0001;
             }
             set {
                 if (value) {
@@ -499,8 +499,8 @@ namespace MelviRix.WT_CAN_Setting {
         /// </summary>
         public bool IsMotor3Selected {
             get {
-                int convert = (deviceUnit.ButtonSelected & 0x2000) >> 13;
-                return convert == 0x0001;
+                int bit = (deviceUnit.ButtonSelected & 0x2000) >> 13;
+                return bit == 0x0001;
             }
             set {
                 if (value) {
@@ -519,9 +519,9 @@ namespace MelviRix.WT_CAN_Setting {
         /// </summary>
         public bool IsMotor4Selected {
             get {
-                int convert = (deviceUnit.ButtonSelected & 0x4000) >> 14;
+                int bit = (deviceUnit.ButtonSelected & 0x4000) >> 14;
 
-                return convert == 0x0001;
+                return bit == 0x0001;
             }
             set {
                 if (value) {
