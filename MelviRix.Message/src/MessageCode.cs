@@ -28,7 +28,6 @@ namespace MelviRix.Message
     public enum ErrorCode
     {
         None = 0,
-        无 = None,
         UnhandleException = 3001,
         ID3002_OpenManualInvalid = 3002,
         ID3003_OpenFileInvalid = 3003,

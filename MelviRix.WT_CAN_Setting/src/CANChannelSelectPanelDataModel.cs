@@ -702,45 +702,45 @@ namespace MelviRix.WT_CAN_Setting {
             ErrorCode err = CheckCanAdded();
 
             // Element
-            if(err == ErrorCode.无) {
+            if(err == ErrorCode.None) {
                 // Groups are added in the order elements 1–7, Sigma A–C, Other, Motor 1–4. Within
                 // a group, entries keep channelList order. One dragged entry can be added once per
                 // visible and selected group.
                 for (int i = 0; i < 7; i++) {
                     int sign = i + 1;
-                    string s = sign.ToString();
-                    foreach (ChannelBase x in channelList) {
-                        if (x.ChannelType == ChannelTypes.Element) {
-                            bool f = false;
-                            if (err == ErrorCode.无) { f = AddCANChannel(i, x, s, index); }
-                            if (f) {
+                    string signText = sign.ToString();
+                    foreach (ChannelBase channel in channelList) {
+                        if (channel.ChannelType == ChannelTypes.Element) {
+                            bool added = false;
+                            if (err == ErrorCode.None) { added = AddCANChannel(i, channel, signText, index); }
+                            if (added) {
                                 if (index != null) {
                                     // Each insertion moves the next position down by one, so the
                                     // added entries keep their order at the drop point.
                                     index = index + 1;
                                 }
                                 err = CheckCanAdded();
-                                if (err != ErrorCode.无) {
+                                if (err != ErrorCode.None) {
                                     break;
                                 }
                             }
                         }
                     }
-                    if (err != ErrorCode.无) {
+                    if (err != ErrorCode.None) {
                         break;
                     }
                 }
             }
 
             // Sigma
-            if (err == ErrorCode.无 && deviceUnit.SigmaConfigList != null) {
+            if (err == ErrorCode.None && deviceUnit.SigmaConfigList != null) {
                 for (int i = 7; i < 10; i++) {
                     ASCIIEncoding asciiEncoding = new ASCIIEncoding();
                     // For i = 7, 8, 9 this gives bytes 65, 66, 67, i.e. "A", "B", "C". The
                     // suffixes are "_SA", "_SB", "_SC", and the private overload builds
                     // "SIGMA"–"SIGMC" the same way.
                     byte[] byteArray = new byte[] { (byte)(i + 58) };
-                    string s = "_S" + asciiEncoding.GetString(byteArray);
+                    string signText = "_S" + asciiEncoding.GetString(byteArray);
                     foreach (ChannelBase channel in channelList) {
                         if (channel.ChannelType == ChannelTypes.Element
                             || channel.ChannelType == ChannelTypes.Sigma) {
@@ -769,40 +769,40 @@ namespace MelviRix.WT_CAN_Setting {
                                 // is.
                                 ChannelBase ch = new ChannelBase(channel);
                                 ch.ChannelType = ChannelTypes.Sigma;
-                                bool temp = false;
-                                if (err == ErrorCode.无) { temp = AddCANChannel(i, ch, s, index); }
-                                if (temp) {
+                                bool added = false;
+                                if (err == ErrorCode.None) { added = AddCANChannel(i, ch, signText, index); }
+                                if (added) {
                                     if(index != null) {
                                         index = index + 1;
                                     }
                                     err = CheckCanAdded();
-                                    if (err != ErrorCode.无) {
+                                    if (err != ErrorCode.None) {
                                         break;
                                     }
                                 }
                             }
                         }
                     }
-                    if (err != ErrorCode.无) {
+                    if (err != ErrorCode.None) {
                         break;
                     }
                 }
             }
 
             // Other
-            if (err == ErrorCode.无) {
-                string s = "";
+            if (err == ErrorCode.None) {
+                string signText = "";
                 foreach (ChannelBase channel in channelList) {
                     if (channel.ChannelType == ChannelTypes.Other) {
-                        bool temp = false;
-                        if (err == ErrorCode.无) { temp = AddCANChannel(10, channel, s, index); }
-                        if (temp) {
+                        bool added = false;
+                        if (err == ErrorCode.None) { added = AddCANChannel(10, channel, signText, index); }
+                        if (added) {
                             if (index != null) {
                                 index = index + 1;
                             }
 
                             err = CheckCanAdded();
-                            if (err != ErrorCode.无) {
+                            if (err != ErrorCode.None) {
                                 break;
                             }
                         }
@@ -812,27 +812,27 @@ namespace MelviRix.WT_CAN_Setting {
 
 
             // Motor
-            if (err == ErrorCode.无) {
+            if (err == ErrorCode.None) {
                 for (int i = 11; i < 15; i++) {
                     int sign = i - 10;
-                    string s = sign.ToString();
+                    string signText = sign.ToString();
                     foreach (ChannelBase channel in channelList) {
                         if (channel.ChannelType == ChannelTypes.Motor) {
-                            bool temp = false;
-                            if (err == ErrorCode.无) { temp = AddCANChannel(i, channel, s, index); }
-                            if (temp) {
+                            bool added = false;
+                            if (err == ErrorCode.None) { added = AddCANChannel(i, channel, signText, index); }
+                            if (added) {
                                 if (index != null) {
                                     index = index + 1;
                                 }
 
                                 err = CheckCanAdded();
-                                if (err != ErrorCode.无) {
+                                if (err != ErrorCode.None) {
                                     break;
                                 }
                             }
                         }
                     }
-                    if (err != ErrorCode.无) {
+                    if (err != ErrorCode.None) {
                         break;
                     }
                 }
@@ -841,7 +841,7 @@ namespace MelviRix.WT_CAN_Setting {
             // This runs even after an error, so entries added before the limit was reached still
             // get IDs and start bits. The error is shown only once.
             UpdateCANChannelParameter();
-            if (err != ErrorCode.无) {
+            if (err != ErrorCode.None) {
                 MessageDialog.ShowError(Application.Current.MainWindow, err);
             }
         }
@@ -1406,7 +1406,7 @@ namespace MelviRix.WT_CAN_Setting {
         /// </summary>
         /// <returns></returns>
         private ErrorCode CheckCanAdded() {
-            ErrorCode err = ErrorCode.无;
+            ErrorCode err = ErrorCode.None;
             if (CANChannelListView != null) {
                 int maxCount;
                 CANLimitCode code = DeviceUnit.CheckCANChannelLimitCount(deviceUnit, out maxCount);
