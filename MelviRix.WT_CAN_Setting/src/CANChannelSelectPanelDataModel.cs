@@ -628,7 +628,7 @@ namespace MelviRix.WT_CAN_Setting {
 
                 // 元素
                 bool elementEnable = false;
-                for (int i = 0; i < 7; i++) {
+                for (int i = DeviceUnit.elementStart; i < DeviceUnit.sigmaStart; i++) {
                     // A group type is listed if any of its groups is both visible and selected.
                     elementEnable = ((deviceUnit.ButtonVisible >> i) & 0x0001) == 0x0001
                         && ((deviceUnit.ButtonSelected >> i) & 0x0001) == 0x0001;
@@ -642,7 +642,7 @@ namespace MelviRix.WT_CAN_Setting {
 
                 // Sigma
                 bool sigmaEnable = false;
-                for (int i = 7; i < 10; i++) {
+                for (int i = DeviceUnit.sigmaStart; i < DeviceUnit.otherStart; i++) {
                     sigmaEnable = ((deviceUnit.ButtonVisible >> i) & 0x0001) == 0x0001
                         && ((deviceUnit.ButtonSelected >> i) & 0x0001) == 0x0001;
                     if (sigmaEnable) {
@@ -654,13 +654,13 @@ namespace MelviRix.WT_CAN_Setting {
                 }
 
                 // Other
-                if (((deviceUnit.ButtonSelected >> 10) & 0x0001) == 0x0001) {
+                if (((deviceUnit.ButtonSelected >> DeviceUnit.otherStart) & 0x0001) == 0x0001) {
                     AddFunctionChannel(ChannelTypes.Other);
                 }
 
                 // Motor
                 bool motorEnable = false;
-                for (int i = 11; i < 15; i++) {
+                for (int i = DeviceUnit.motorStart; i < DeviceUnit.motorEnd; i++) {
                     motorEnable = ((deviceUnit.ButtonVisible >> i) & 0x0001) == 0x0001
                         && ((deviceUnit.ButtonSelected >> i) & 0x0001) == 0x0001;
                     if (motorEnable) {
@@ -706,7 +706,7 @@ namespace MelviRix.WT_CAN_Setting {
                 // Groups are added in the order elements 1–7, Sigma A–C, Other, Motor 1–4. Within
                 // a group, entries keep channelList order. One dragged entry can be added once per
                 // visible and selected group.
-                for (int i = 0; i < 7; i++) {
+                for (int i = DeviceUnit.elementStart; i < DeviceUnit.sigmaStart; i++) {
                     int sign = i + 1;
                     string signText = sign.ToString();
                     foreach (ChannelBase channel in channelList) {
@@ -734,7 +734,7 @@ namespace MelviRix.WT_CAN_Setting {
 
             // Sigma
             if (err == ErrorCode.None && deviceUnit.SigmaConfigList != null) {
-                for (int i = 7; i < 10; i++) {
+                for (int i = DeviceUnit.sigmaStart; i < DeviceUnit.otherStart; i++) {
                     ASCIIEncoding asciiEncoding = new ASCIIEncoding();
                     // For i = 7, 8, 9 this gives bytes 65, 66, 67, i.e. "A", "B", "C". The
                     // suffixes are "_SA", "_SB", "_SC", and the private overload builds
@@ -795,7 +795,7 @@ namespace MelviRix.WT_CAN_Setting {
                 foreach (ChannelBase channel in channelList) {
                     if (channel.ChannelType == ChannelTypes.Other) {
                         bool added = false;
-                        if (err == ErrorCode.None) { added = AddCANChannel(10, channel, signText, index); }
+                        if (err == ErrorCode.None) { added = AddCANChannel(DeviceUnit.otherStart, channel, signText, index); }
                         if (added) {
                             if (index != null) {
                                 index = index + 1;
@@ -813,7 +813,7 @@ namespace MelviRix.WT_CAN_Setting {
 
             // Motor
             if (err == ErrorCode.None) {
-                for (int i = 11; i < 15; i++) {
+                for (int i = DeviceUnit.motorStart; i < DeviceUnit.motorEnd; i++) {
                     int sign = i - 10;
                     string signText = sign.ToString();
                     foreach (ChannelBase channel in channelList) {
@@ -1196,11 +1196,11 @@ namespace MelviRix.WT_CAN_Setting {
                     foreach (var item in deviceUnit.SigmaConfigList) {
                         ChannelBase channel = new ChannelBase(item);
                         ASCIIEncoding asciiEncoding = new ASCIIEncoding();
-                        // i + 65 is "A" for i = 0, which is why i + 7 below is that group's bit
-                        // index.
+                        // i + 65 is "A" for i = 0, which is why i + sigmaStart below is that group's
+                        // bit index.
                         byte[] byteArray = new byte[] { (byte)(i + 65) };
                         channel.SecondaryParameter = "SIGM" + asciiEncoding.GetString(byteArray);
-                        if (!CheckSpecialRestrictions(channel, i + 7)) {
+                        if (!CheckSpecialRestrictions(channel, i + DeviceUnit.sigmaStart)) {
                             allFunctionChannelList.Add(channel);
                         }
                     }
