@@ -1196,8 +1196,8 @@ namespace MelviRix.WT_CAN_Setting {
                     foreach (var item in deviceUnit.SigmaConfigList) {
                         ChannelBase channel = new ChannelBase(item);
                         ASCIIEncoding asciiEncoding = new ASCIIEncoding();
-                        // i + 65 is "A" for i = 0, which is why i + sigmaStart below is that group's
-                        // bit index.
+                        // i + 65 is "A" for i = 0, which is why i + sigmaStart below is that
+                        // group's bit index.
                         byte[] byteArray = new byte[] { (byte)(i + 65) };
                         channel.SecondaryParameter = "SIGM" + asciiEncoding.GetString(byteArray);
                         if (!CheckSpecialRestrictions(channel, i + DeviceUnit.sigmaStart)) {
